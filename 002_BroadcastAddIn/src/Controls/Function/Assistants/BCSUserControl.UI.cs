@@ -1,0 +1,3 @@
+namespace Broadcast.AddIn.Controls.Function.Assistants
+{
+}
