@@ -96,32 +96,32 @@ namespace Broadcast.AddIn.Business
                 var fi = spc.GetQuoteFieldInfo(field);
                 switch (fi.DataType)
                 {
-                    case QuoteDataType.DDE_DATA_TYPE_NONE:
+                    case QuoteDataType.ariQuoteDataError:
                         result = DataType.Numeric;
                         break;
-                    case QuoteDataType.DDE_DATA_TYPE_INTEGER:
+                    case QuoteDataType.ariQuoteDataInt32:
                         break;
-                    case QuoteDataType.DDE_DATA_TYPE_CHAR:
+                    case QuoteDataType.ariQuoteDataSByte:
                         result = DataType.Numeric;
                         break;
-                    case QuoteDataType.DDE_DATA_TYPE_CHAR_SIZE:
+                    case QuoteDataType.ariQuoteDataSmallString:
                         break;
-                    case QuoteDataType.DDE_DATA_TYPE_LOGICAL:
+                    case QuoteDataType.ariQuoteDataBoolean:
                         break;
-                    case QuoteDataType.DDE_DATA_TYPE_DOUBLE:
+                    case QuoteDataType.ariQuoteDataDouble:
                         result = DataType.Numeric;
                         break;
-                    case QuoteDataType.DDE_DATA_TYPE_DATE:
+                    case QuoteDataType.ariQuoteDataDateTime:
                         break;
-                    case QuoteDataType.DDE_DATA_TYPE_TIME:
+                    case QuoteDataType.ariQuoteDataUInt32:
                         result = DataType.Text;
                         break;
-                    case QuoteDataType.DDE_DATA_TYPE_ENUMERATED:
+                    case QuoteDataType.ariQuoteDataInt16:
                         break;
-                    case QuoteDataType.DDE_DATA_TYPE_PRICE:
+                    case QuoteDataType.ariQuoteDataCurrency:
                         result = DataType.Text;
                         break;
-                    case QuoteDataType.DDE_DATA_TYPE_EXPRESSION:
+                    case QuoteDataType.ariQuoteDataBigString:
                         result = DataType.Text;
                         break;
                     default:

@@ -125,7 +125,7 @@ namespace Broadcast.AddIn.Integration
             Log.Info("Starting {0}", typeof(SpcHistoricalSubscriber));
             try
             {
-                _spClient = new SPClient(ClientId, SpcCallback);
+                _spClient = new SimpleProtocolClient(ClientId, SpcCallback);
 
                 if (_spClient == null)
                 {
@@ -339,34 +339,34 @@ namespace Broadcast.AddIn.Integration
 
             switch (quoteField.DataType)
             {
-                case QuoteDataType.STR:
+                case QuoteDataType.ariQuoteDataSmallString:
                     formattedValue = value;
                     break;
-                case QuoteDataType.QUA:
+                case QuoteDataType.ariQuoteDataMediumString:
                     formattedValue = value;
                     break;
-                case QuoteDataType.NUM:
+                case QuoteDataType.ariQuoteDataDouble:
                     formattedValue = value;
                     break;
-                case QuoteDataType.DAE:
+                case QuoteDataType.ariQuoteDataDateTime:
                     formattedValue = DataParser.ToExcelDateTime(value, Resources.DateTime_Format_D);
                     break;
-                case QuoteDataType.TIM:
+                case QuoteDataType.ariQuoteDataUInt32:
                     formattedValue = DataParser.ToExcelDateTime(value, Resources.DateTime_Format_D);
                     break;
-                case QuoteDataType.TST:
+                case QuoteDataType.ariQuoteDataUInt64:
                     formattedValue = value;
                     break;
-                case QuoteDataType.DDT:
+                case QuoteDataType.ariQuoteDataReservedObject:
                     formattedValue = value;
                     break;
-                case QuoteDataType.PER:
+                case QuoteDataType.ariQuoteDataSingle:
                     formattedValue = value;
                     break;
-                case QuoteDataType.PRC:
+                case QuoteDataType.ariQuoteDataCurrency:
                     formattedValue = DataParser.ToExcelDouble(value);
                     break;
-                case QuoteDataType.RTG:
+                case QuoteDataType.ariQuoteDataBigString:
                     formattedValue = value;
                     break;
                 default:
@@ -399,35 +399,35 @@ namespace Broadcast.AddIn.Integration
 
                 switch (quoteField.DataType)
                 {
-                    case QuoteDataType.STR:
+                    case QuoteDataType.ariQuoteDataSmallString:
                         value = (string)value;
                         break;
-                    case QuoteDataType.QUA:
+                    case QuoteDataType.ariQuoteDataMediumString:
                         value = (string)value;
                         break;
-                    case QuoteDataType.NUM:
+                    case QuoteDataType.ariQuoteDataDouble:
                         value = ParseToExcelDouble((string)value);
                         break;
-                    case QuoteDataType.DAE:
+                    case QuoteDataType.ariQuoteDataDateTime:
                         value = ParseToExcelDateTime((string)value, Resources.DateTime_Format_D);
                         break;
-                    case QuoteDataType.TIM:
+                    case QuoteDataType.ariQuoteDataUInt32:
                         value = ParseToExcelDateTime((string)value, Resources.Time_Format);
                         break;
-                    case QuoteDataType.TST:
+                    case QuoteDataType.ariQuoteDataUInt64:
                         value = ParseToExcelDateTime((string)value, 
                             Resources.DateTime_Format_D, Resources.DateTime_Format_S);
                         break;
-                    case QuoteDataType.DDT:
+                    case QuoteDataType.ariQuoteDataReservedObject:
                         value = ParseToExcelDateTime((string)value, Resources.DateTime_Format_S);
                         break;
-                    case QuoteDataType.PER:
+                    case QuoteDataType.ariQuoteDataSingle:
                         value = (string)value;
                         break;
-                    case QuoteDataType.PRC:
+                    case QuoteDataType.ariQuoteDataCurrency:
                         value = ParseToExcelQuantity((string)value);
                         break;
-                    case QuoteDataType.RTG:
+                    case QuoteDataType.ariQuoteDataBigString:
                         value = (string)value;
                         break;
                     default:
@@ -458,28 +458,28 @@ namespace Broadcast.AddIn.Integration
 
             switch (fieldInfo.DataType)
             {
-                case QuoteDataType.STR:
+                case QuoteDataType.ariQuoteDataSmallString:
                     value = (string) data;
                     break;
-                case QuoteDataType.QUA:
+                case QuoteDataType.ariQuoteDataMediumString:
                     value = (string) data;
                     break;
-                case QuoteDataType.NUM:
+                case QuoteDataType.ariQuoteDataDouble:
                     value = DataParser.ToExcelDouble((string) data);
                     break;
-                case QuoteDataType.DAE:
+                case QuoteDataType.ariQuoteDataDateTime:
                     value = DataParser.ToExcelDateTime((string) data, Resources.DateTime_Format_D);
                     break;
-                case QuoteDataType.TIM:
+                case QuoteDataType.ariQuoteDataUInt32:
                     value = DataParser.ToExcelDateTime((string) data, Resources.Time_Format);
                     break;
-                case QuoteDataType.TST:
+                case QuoteDataType.ariQuoteDataUInt64:
                     value = DataParser.ToExcelDateTime((string) data, Resources.DateTime_Format_D);
                     break;
-                case QuoteDataType.DDT:
+                case QuoteDataType.ariQuoteDataReservedObject:
                     value = DataParser.ToExcelDateTime((string) data, Resources.DateTime_Format_S);
                     break;
-                case QuoteDataType.BOL:
+                case QuoteDataType.ariQuoteDataBoolean:
                     value = DataParser.ToBoolean((string) data);
                     break;
                 default:

@@ -53,7 +53,7 @@ namespace Broadcast.AddIn.Integration {
             try {
                 // SpcCallback receives every status change of this client. The connected notice is
                 // what starts ConnectAllAdvise.
-                _spConnection = new AESpCClient(clientId, SpcCallback);
+                _spConnection = new SimpleProtocolClient(clientId, SpcCallback);
 
                 if (_spConnection == null) {
                     Log.Warning("Could not create SPC named '{0}'. RTD functionality won`t work", clientId);
@@ -183,24 +183,24 @@ namespace Broadcast.AddIn.Integration {
             Log.Info(String.Format("BroadcastRTD: INTELLIGENT SPC status changed (connectionStatus={0}, message={1})", connectionStatus, message));
 
             switch (connectionStatus) {
-                case SPConnectionStatus.SpcConnected:
+                case SPConnectionStatus.SPC_CONNECTED:
                     Log.Info("BroadcastRTD: INTELLIGENT SPC connected Succesfull");
                     SpcConnected();
                     break;
 
-                case SPConnectionStatus.SpcDisconnected:
+                case SPConnectionStatus.SPC_DISCONNECTED:
                     Log.Info("BroadcastRTD: INTELLIGENT SPC disconnected Succesfull");
                     SpcDisconnected();
                     break;
 
-                case SPConnectionStatus.SpcDisposed:
+                case SPConnectionStatus.SPC_SHUTTING_DOWN:
                     Log.Info("BroadcastRTD: INTELLIGENT SPC disposed");
                     break;
 
-                case SPConnectionStatus.SpcReady:
+                case SPConnectionStatus.SPC_READY:
                     Log.Info("BroadcastRTD: INTELLIGENT SPC ready to receive calls");
                     break;
-                case SPConnectionStatus.Unknown:
+                case SPConnectionStatus.SPC_UNKNOWN:
                     Log.Info(LangPTBR.N1226551005);
                     break;
             }

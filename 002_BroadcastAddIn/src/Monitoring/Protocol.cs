@@ -287,22 +287,22 @@ namespace Broadcast.AddIn.Monitoring
 
             switch (connectionStatus)
             {
-                case SPConnectionStatus.Connected:
+                case SPConnectionStatus.SPC_CONNECTED:
                     Log.Info(Resources.SPC连接成功);
                     SpcConnected();
                     break;
-                case SPConnectionStatus.BcServer_Manual:
+                case SPConnectionStatus.SPC_DISCONNECTED:
                     Log.Info(Resources.SPC连接错误_01, message);
                     SpcDisconnected();
                     break;
-                case SPConnectionStatus.BcServer_Once:
+                case SPConnectionStatus.SPC_MAX_EXCEEDED:
                     Log.Info(Resources.SPC连接失败);
                     // These statuses are only logged and do not change ConnectionStatus.
                     return;
-                case SPConnectionStatus.BcServer_Vote:
+                case SPConnectionStatus.SPC_READY:
                     Log.Info(Resources.SPC已连接);
                     return;
-                case SPConnectionStatus.BcServer_Error:
+                case SPConnectionStatus.SPC_INVALID_INTERFACE:
                     Log.Info(Resources.SPC未授权);
                     return;
             }

@@ -191,7 +191,7 @@ namespace Broadcast.AddIn.Controls.Function.Assistants
 
                 // Symbol lookup is either an asynchronous search against the server or a list
                 // fetched once here, depending on what the quote manager supports.
-                if (quoteManager.HasSearchSymbols)
+                if (quoteManager.SupportsSymbolSearch)
                 {
                     symbolComboBox.AsyncSearchProvider = SearchProviderCallback;
                 }
