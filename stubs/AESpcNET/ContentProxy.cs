@@ -247,7 +247,7 @@ namespace AESpcNET
         }
 
         /// <summary>
-        /// Rows of history/SYMBOL.csv between the two dates; with an interval (D day, S or W week, M month, or a
+        /// Rows of history/SYMBOL.csv (SYMBOL.intraday.csv for intraday) between the two dates; with an interval (D day, S or W week, M month, or a
         /// number of minutes) the last row of each interval stands for it.
         /// </summary>
         private static ContentProxyTable History(SpcData data, string id, Dictionary<string, string> parameters)
@@ -272,7 +272,7 @@ namespace AESpcNET
                 return ContentProxyTable.Error(id, 88063, "Invalid date: " + finalText, finalTag);
             if (final.TimeOfDay == TimeSpan.Zero) final = final.AddDays(1).AddTicks(-1);
 
-            var rows = data.Read("history/" + symbol.Trim().ToUpperInvariant() + ".csv");
+            var rows = data.Read("history/" + symbol.Trim().ToUpperInvariant() + (intraday ? ".intraday.csv" : ".csv"));
             var kept = new List<string[]>();
             var lastBucket = DateTime.MinValue;
             foreach (var row in rows.Skip(1))
