@@ -167,7 +167,7 @@ namespace AESpcNET
             return row == null ? genericSymbol : row[0];
         }
 
-        /// <summary>Answers the symbols whose symbol or name contains the text.</summary>
+        /// <summary>Answers the symbols whose symbol or name contains the text (the flag makes no difference here).</summary>
         public void SearchSymbols(string text, bool flag, TableResponseCallback callback)
         {
             text = (text ?? string.Empty).Trim();

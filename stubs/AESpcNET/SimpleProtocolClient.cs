@@ -9,13 +9,15 @@
 //   fields.csv       Abbreviation;AETP;DataType;Description[;extra]   field catalogue (AETP ids joined by ',';
 //                    DataType a QuoteDataType name; "extra" rows load only when QuoteManager.Options asks)
 //   symbols.csv      symbol table (first column the symbol, second its name, then InstrumentType;Generic)
-//   permissions.csv  Symbol;Level                QuoteServiceLevel per symbol, '*' for every other symbol
-//   history/<SYMBOL>.csv  first column the date (yyyyMMdd or yyyyMMdd HH:mm), then one column per AETP id
+//   permissions.csv  Symbol;Level                QuoteServiceLevel per symbol, '*' for every other symbol (a missing
+//                    or empty file fails the PermissionManager's load)
+//   history/<SYMBOL>.csv, history/<SYMBOL>.intraday.csv  daily / intraday rows: first column the date
+//                    (yyyyMMdd, or yyyyMMdd HH:mm), then one column per AETP id
 //   datasets/<CommandId>.csv  header of AETP ids; a command parameter naming a column filters the rows
 //   requests.txt     Kind|service|topic|item=answer   answers of text Requests/Executes ('*' matches any
 //                    part, a missing part is empty, '@file' answers that file's text, first match wins)
 //   settings.ini     Name=Value                  Culture, DynamicBCTab, SymbolSearch, CheckGuysParameters,
-//                    PermissionsLoaded, ServerTimeOffsetMinutes
+//                    ServerTimeOffsetMinutes
 //   contributions.csv  written here: one line per contribution received (time;service;topic;message)
 using System;
 using System.Collections.Concurrent;
