@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Forms;
+using ExcelDna.Integration;
 
 namespace Broadcast.IntelliSense
 {

@@ -188,7 +188,7 @@ namespace Broadcast.IntelliSense
             typeList.Add(functionLambda.ReturnType);
 
             var type2 = (maxParams == 125) ?
-                typeof(CustomFunc125<,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,>) :
+                typeof(CustomFunc125<,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,,>) :
                 typeof(CustomFunc29<,,,,,,,,,,,,,,,,,,,,,,,,,,,,,>);
 
             var funcType = type2.MakeGenericType(typeList.ToArray());

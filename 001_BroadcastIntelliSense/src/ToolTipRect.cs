@@ -125,7 +125,7 @@ namespace Broadcast.IntelliSense
     /// <summary>
     /// Reports a change to an on-screen control; all values are fixed at construction.
     /// </summary>
-    public class ControlChangedEventArgs : EventArgs
+    public partial class ControlChangedEventArgs : EventArgs
     {
         private IntPtr _handle;
         private System.Windows.Rect _location;
