@@ -10,13 +10,8 @@ namespace ExcelDna.Integration
         public enum XlReturn
         {
             XlReturnSuccess = 0,
-            XlReturnAbort = 1,
-            XlReturnInvXlfn = 2,
             XlReturnInvCount = 4,
-            XlReturnInvXloper = 8,
-            XlReturnStackOvfl = 16,
-            XlReturnFailed = 32,
-            XlReturnUncalced = 64
+            XlReturnFailed = 32
         }
 
         public const int xlfCaller = 89;

@@ -119,11 +119,6 @@ namespace ExcelDna.Host
             lock (Sync) Functions[registration.FunctionAttribute.Name] = function;
         }
 
-        public static bool IsRegistered(string name)
-        {
-            lock (Sync) return Functions.ContainsKey(name);
-        }
-
         /// <summary>Runs a registered function or macro by name, as Application.Run does; the value as a cell would show it.</summary>
         public static object Run(string name, params object[] args)
         {

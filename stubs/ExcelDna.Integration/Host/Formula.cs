@@ -1,5 +1,5 @@
 // Stand-in for Excel's formula engine: a small evaluator for the formulas typed into the stand-in's cells
-// (literals, A1 references and ranges, arrays, + - * / &, nested calls of registered functions and RTD).
+// (numbers, strings, A1 references and ranges, arrays, nested calls of registered functions and RTD).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -29,7 +29,7 @@ namespace ExcelDna.Host
             var f = new Formula(formula.StartsWith("=") ? formula.Substring(1) : formula, sheet);
             try
             {
-                object value = f.Concat();
+                object value = f.Unary();
                 f.Skip();
                 return f._p < f._text.Length ? ExcelError.ExcelErrorName : value;
             }
@@ -62,61 +62,14 @@ namespace ExcelDna.Host
             return name;
         }
 
-        private object Concat()
-        {
-            object value = Additive();
-            while (Next('&'))
-            {
-                object left = Scalar(value), right = Scalar(Additive());
-                value = left is ExcelError ? left : right is ExcelError ? right : AddInHost.Text(left) + AddInHost.Text(right);
-            }
-            return value;
-        }
-
-        private object Additive()
-        {
-            object value = Term();
-            for (char op = Peek(); op == '+' || op == '-'; op = Peek())
-            {
-                _p++;
-                object right = Term();
-                value = Arithmetic(value, right, op);
-            }
-            return value;
-        }
-
-        private object Term()
-        {
-            object value = Unary();
-            for (char op = Peek(); op == '*' || op == '/'; op = Peek())
-            {
-                _p++;
-                object right = Unary();
-                value = Arithmetic(value, right, op);
-            }
-            return value;
-        }
-
         private object Unary()
         {
-            if (Next('-')) return Arithmetic(0.0, Unary(), '-');
-            if (Next('+')) return Unary();
-            return Primary();
-        }
-
-        private object Arithmetic(object left, object right, char op)
-        {
-            object a = Number(Scalar(left)), b = Number(Scalar(right));
-            if (a is ExcelError) return a;
-            if (b is ExcelError) return b;
-            double x = (double)a, y = (double)b;
-            switch (op)
+            if (Next('-'))
             {
-                case '+': return x + y;
-                case '-': return x - y;
-                case '*': return x * y;
-                default: return y == 0 ? (object)ExcelError.ExcelErrorDiv0 : x / y;
+                object value = Scalar(Unary());
+                return value is double ? -(double)value : ExcelError.ExcelErrorValue;
             }
+            return Primary();
         }
 
         private object Primary()
@@ -127,12 +80,11 @@ namespace ExcelDna.Host
             if (c == '(')
             {
                 _p++;
-                object value = Concat();
+                object value = Unary();
                 Expect(')');
                 return value;
             }
             if (c == '{') return ArrayLiteral();
-            if (c == '#') return ErrorLiteral();
             if (c == '\'')
             {
                 int end = _text.IndexOf('\'', _p + 1);
@@ -167,7 +119,7 @@ namespace ExcelDna.Host
             while (true)
             {
                 char c = Peek();
-                args.Add(c == ';' || c == ',' || c == ')' ? ExcelMissing.Value : Concat());
+                args.Add(c == ';' || c == ',' || c == ')' ? ExcelMissing.Value : Unary());
                 if (Next(')')) return args;
                 if (!Next(';') && !Next(',')) throw new FormatException();
             }
@@ -251,20 +203,6 @@ namespace ExcelDna.Host
             return double.Parse(m.Value, CultureInfo.InvariantCulture);
         }
 
-        private object ErrorLiteral()
-        {
-            foreach (ExcelError error in Enum.GetValues(typeof(ExcelError)))
-            {
-                string text = AddInHost.Text(error);
-                if (string.Compare(_text, _p, text, 0, text.Length, StringComparison.OrdinalIgnoreCase) == 0)
-                {
-                    _p += text.Length;
-                    return error;
-                }
-            }
-            throw new FormatException();
-        }
-
         /// <summary>{1,2;3,4}: "," or "\" between columns, ";" between rows.</summary>
         private object ArrayLiteral()
         {
@@ -289,16 +227,6 @@ namespace ExcelDna.Host
             value = AddInHost.Deref(value);
             var array = value as object[,];
             return array != null ? array[0, 0] : value;
-        }
-
-        private static object Number(object value)
-        {
-            double d;
-            if (value is double || value is ExcelError) return value;
-            if (value is bool) return (bool)value ? 1.0 : 0.0;
-            if (value == null || value is ExcelEmpty || value is ExcelMissing) return 0.0;
-            if (value is string && double.TryParse((string)value, NumberStyles.Float, CultureInfo.InvariantCulture, out d)) return d;
-            return ExcelError.ExcelErrorValue;
         }
 
         private void Skip()
