@@ -57,6 +57,7 @@ namespace ExcelDna.Host
         private static readonly Stack<Frame> Frames = new Stack<Frame>();
         private static int _lastTopicId;
         private static int _changeDepth;
+        private static bool _pumping;
         private static DateTime _lastRefresh = DateTime.MinValue;
 
         public static readonly List<Assembly> AddInAssemblies = new List<Assembly>();
@@ -623,9 +624,18 @@ namespace ExcelDna.Host
         /// <summary>What Excel does when idle, to be called on the host's thread: refreshes updated RTD and observed values once the throttle interval has passed, calls the RTD servers' heartbeats and runs the queued macros. Returns how many things it did.</summary>
         public static int Pump()
         {
-            int done = RefreshLinks(false);
-            foreach (ExcelRtdServer server in RtdServers.Values.ToList()) server.HostHeartbeat();
-            return done + RunMacros();
+            if (_pumping) return 0;
+            _pumping = true;
+            try
+            {
+                int done = RefreshLinks(false);
+                foreach (ExcelRtdServer server in RtdServers.Values.ToList()) server.HostHeartbeat();
+                return done + RunMacros();
+            }
+            finally
+            {
+                _pumping = false;
+            }
         }
 
         /// <summary>On quit: disconnects every topic and observable and terminates the RTD servers.</summary>
