@@ -197,8 +197,13 @@ namespace ExcelDna.ComInterop
 {
     public static class ComServer
     {
-        /// <summary>There is no COM registry to write here; registration succeeds (S_OK).</summary>
+        /// <summary>There is no COM registry here; registering and unregistering succeed (S_OK).</summary>
         public static int DllRegisterServer()
+        {
+            return 0;
+        }
+
+        public static int DllUnregisterServer()
         {
             return 0;
         }

@@ -257,6 +257,34 @@ namespace Microsoft.Office.Interop.Excel
             set { Set(value); }
         }
 
+        /// <summary>The formula cell whose array result the first cell shows, or null.</summary>
+        private Cell ArrayOwner
+        {
+            get
+            {
+                Cell cell = Sheet[Row1, Column1];
+                Cell owner = cell == null ? null : cell.SpillOwner ?? cell;
+                return owner != null && owner.Spill.Count > 0 ? owner : null;
+            }
+        }
+
+        public object HasArray { get { return ArrayOwner != null; } }
+
+        public Range CurrentArray
+        {
+            get
+            {
+                Cell owner = ArrayOwner;
+                if (owner == null) return null;
+                return new RangeClass(Sheet, owner.Row, owner.Column, owner.Spill.Max(c => c.Row), owner.Spill.Max(c => c.Column));
+            }
+        }
+
+        public object FormulaArray
+        {
+            get { Cell owner = ArrayOwner; return owner == null ? null : owner.Formula; }
+        }
+
         public object get_Value(object RangeValueDataType = null)
         {
             return Value2;

@@ -145,6 +145,7 @@ namespace Microsoft.Office.Interop.Excel
 
     public interface Worksheet
     {
+        string Name { get; }
         bool ProtectContents { get; }
         bool ProtectDrawingObjects { get; }
         bool ProtectScenarios { get; }
@@ -164,6 +165,10 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>A value, or a 1-based object[,] for several cells; a string starting with "=" written here becomes a formula.</summary>
         object Value2 { get; set; }
         object Formula { get; set; }
+        /// <summary>True when the cell is part of an array (here: a formula's spilled block).</summary>
+        object HasArray { get; }
+        Range CurrentArray { get; }
+        object FormulaArray { get; }
         AddressIndexer Address { get; }
         string get_Address(object RowAbsolute = null, object ColumnAbsolute = null, XlReferenceStyle ReferenceStyle = XlReferenceStyle.xlA1,
             object External = null, object RelativeTo = null);
