@@ -50,8 +50,7 @@ namespace ExcelDna.Integration
         /// <summary>Every public static [ExcelFunction] method of the loaded add-in, explicit ones included.</summary>
         public static IEnumerable<ExcelFunctionRegistration> GetExcelFunctions()
         {
-            return AddInHost.AddInAssemblies
-                .SelectMany(a => a.GetTypes())
+            return AddInHost.AddInTypes
                 .SelectMany(t => t.GetMethods(BindingFlags.Public | BindingFlags.Static))
                 .Where(m => m.IsDefined(typeof(ExcelFunctionAttribute), false))
                 .Select(m => new ExcelFunctionRegistration(m))

@@ -95,16 +95,25 @@ namespace ExcelDna.Host
         public static void RegisterAddIn(Assembly addIn)
         {
             if (!AddInAssemblies.Contains(addIn)) AddInAssemblies.Add(addIn);
-            Type[] types;
-            try { types = addIn.GetTypes(); }
-            catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
-            foreach (Type type in types.Where(t => typeof(ExcelRtdServer).IsAssignableFrom(t) && !t.IsAbstract))
+            foreach (Type type in AddInTypes.Where(t => typeof(ExcelRtdServer).IsAssignableFrom(t) && !t.IsAbstract))
             {
                 RtdTypes[type.FullName] = type;
                 var progId = type.GetCustomAttribute<ProgIdAttribute>();
                 if (progId != null) RtdTypes[progId.Value] = type;
             }
             ExcelRegistration.RegisterFunctions(ExcelRegistration.GetExcelFunctions().Where(r => !r.FunctionAttribute.ExplicitRegistration));
+        }
+
+        internal static IEnumerable<Type> AddInTypes
+        {
+            get
+            {
+                return AddInAssemblies.SelectMany(a =>
+                {
+                    try { return a.GetTypes(); }
+                    catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); }
+                });
+            }
         }
 
         internal static void Register(ExcelFunctionRegistration registration)
