@@ -23,7 +23,7 @@ namespace Broadcast.IntelliSense
             {
                 // Reads TraceSource's private static registry. The first source, if not yet
                 // collected, supplies the level and listeners.
-                var sources = GetInstanceField(typeof(TraceSource), null, "_tracesources") as List<WeakReference>;
+                var sources = GetInstanceField(typeof(TraceSource), null, "tracesources") as List<WeakReference>;
 
                 TraceSource source = null;
                 if (sources != null && sources.Count > 0)
