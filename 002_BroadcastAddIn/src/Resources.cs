@@ -10,7 +10,7 @@ namespace Broadcast.AddIn
 	/// Every member is a const, so C# copies each value into any assembly that references it at
 	/// compile time. After changing a value, rebuild those callers too, or they keep the old text.
 	/// </summary>
-	public static class Resources
+	public static class ResourcesConstants
 	{
 		/// <summary>
 		/// This is the category name used to group the quote functions. ContributorCategory groups

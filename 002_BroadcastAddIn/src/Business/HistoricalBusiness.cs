@@ -3,6 +3,7 @@ using Broadcast.AddIn.Common;
 using Broadcast.AddIn.Configuration;
 using Broadcast.AddIn.Converter;
 using Broadcast.AddIn.Entities;
+using Broadcast.AddIn.Properties;
 using ExcelDna.Integration;
 using System;
 using System.Collections;

@@ -5,6 +5,7 @@ namespace Broadcast.AddIn.Monitoring
     using ExcelDna.Integration;
     using ExcelDna.Integration.Rtd;
     using global::Broadcast.AddIn.Integration;
+    using global::Broadcast.AddIn.Properties;
     using System.Collections.Generic;
 
     /// <summary>

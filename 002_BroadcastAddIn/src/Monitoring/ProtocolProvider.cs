@@ -5,6 +5,7 @@ namespace Broadcast.AddIn.Monitoring
     using Broadcast.AddIn.Common.Extenders;
     using System.Collections.Concurrent;
     using System.Collections.Generic;
+    using Broadcast.AddIn.Properties;
 
     #endregion
 
