@@ -283,7 +283,7 @@ namespace Broadcast.AddIn
 
         private void WriteLastCOMException()
         {
-            if (_logLevel == LogLevel.None)
+            if (_logLevel == LogLevel.Off)
             {
                 return;
             }
@@ -314,7 +314,7 @@ namespace Broadcast.AddIn
 
         private void WriteModuleList()
         {
-            if (_logLevel == LogLevel.None)
+            if (_logLevel == LogLevel.Off)
             {
                 // There is no need to bother getting the list as it is not going to be output.
                 return;
@@ -349,7 +349,7 @@ namespace Broadcast.AddIn
 
         private void WriteLogHeader()
         {
-            if (_logLevel == LogLevel.None)
+            if (_logLevel == LogLevel.Off)
             {
                 // There is no need to bother getting the SysInfo as it is not going to be output. It also takes a while to compute!
                 return;
@@ -478,7 +478,7 @@ namespace Broadcast.AddIn
                 message = message + Environment.NewLine;
 
                 // Log the Result to the Screen
-                if (LogType == LogType.All || LogType == LogType.Dialog)
+                if (LogType == LogType.All || LogType == LogType.Display)
                 {
                     ShowDialog(message);
                 }

@@ -87,6 +87,8 @@ namespace Broadcast.AddIn
         Symbol = 2,
         [CultureEnum("Campo")]
         Field = 3,
+        [CultureEnum("Dia")]
+        Day = 4,
     }
 
     /// <summary>

@@ -71,6 +71,11 @@ namespace Broadcast.AddIn
 
         public static CacheProvider Cache;
 
+        /// <summary>
+        /// Separator of the field list that BCArrayInternal joins and SpcArraySubscriber splits.
+        /// </summary>
+        public static readonly string Delimiter = BroadcastParameters.FieldSplit;
+
         protected IRibbonUI Ribbon;
 
         #region Excel Functions
@@ -523,6 +528,12 @@ namespace Broadcast.AddIn
                 if (SpcAsync != null)
                 {
                     SpcAsync.Dispose();
+                }
+
+                // Disposing the cache writes a session marked to persist.
+                if (Cache != null)
+                {
+                    Cache.Dispose();
                 }
                 
                 TryDllUnregisterServer();

@@ -141,6 +141,18 @@ namespace Broadcast.AddIn
             }
         }
 
+        /// <summary>
+        /// Runs the action on Excel's thread, where cells may be written; it is queued as a macro,
+        /// so it runs after the current call returns.
+        /// </summary>
+        public static void ExecuteApplication(ExcelAction action)
+        {
+            if (action == null)
+                return;
+
+            ExcelAsyncUtil.QueueAsMacro(action);
+        }
+
         public static void SetSelected(this ExcelReference range)
         {
             XlCall.Excel(XlCall.xlcSelect, range);

@@ -60,7 +60,7 @@ namespace Broadcast.AddIn.Business
 
             // A busy or disconnected service is reported to the cell at once instead of queueing
             // the request.
-            if (Service.SpcAsync.IsBusy || Service.SpcAsync.ConnectionStatus == ProtocolStatus.DISCONNECTED)
+            if (Service.SpcAsync.IsBusy || Service.SpcAsync.ConnectionStatus == SpcConnectionStatus.Disconnected)
             {
                 callback.Invoke(BroadcastError.Connection);
 
@@ -486,7 +486,7 @@ namespace Broadcast.AddIn.Business
 
                             // Each header field may expand to several quote fields, and each gets
                             // its own column keyed by its abbreviation.
-                            row.Add(key as string, altKey as IComparable, altKey.ToString());
+                            row.Add(key as string, altKey as IComparable, altKey.GetType());
                         }
                     }
                 }

@@ -11,7 +11,7 @@ namespace Broadcast.AddIn.Rtd
     /// </summary>
     [ProgId("AE.RTD")]
     [ComVisible(true)]
-    public class AERtdServer : ExcelDna.Integration.Rtd.ExcelRtdServer
+    public partial class AERtdServer : ExcelDna.Integration.Rtd.ExcelRtdServer
     {
         public AERtdServer()
         {
