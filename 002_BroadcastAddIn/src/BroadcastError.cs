@@ -53,6 +53,7 @@ namespace Broadcast.AddIn
         public static readonly string BcLink = ErrorText.No_402;
         public static readonly string BcTab = ErrorText.No_401;
         public static readonly string Error = ErrorText.No_400;
+        public static readonly string Entitlement = Permission;
 
         public static List<string> ErrorCodes;
 

@@ -13,6 +13,7 @@ namespace Broadcast.AddIn
         public static readonly string DefaultDateEdit = Broadcast.AddIn.Business.ContributorBaseBusiness.Ⴍ(null, 2119707690, 4);
         public static readonly string DefaultDateAndTimeEdit = Broadcast.AddIn.Business.ContributorBaseBusiness.Ⴍ(null, 2119707682, 3);
         public static readonly string DefaultDateFormat = Log.Ⴃ(3, 419349276, 7);
+        public static readonly string DefaultTimeEditFormat1 = "HH:mm:ss";
         private static DateTimeFormatInfo _dateTimeFormatInfo;
 
         /// <summary>
@@ -179,6 +180,24 @@ namespace Broadcast.AddIn
         }
 
         /// <summary>
+        /// "true"/"false" in any case, or a whole number (1 is true, any other is false); every
+        /// other value, null included, gives defaultValue.
+        /// </summary>
+        public static bool ToBoolean(object value, bool defaultValue)
+        {
+            bool ret;
+            int number;
+
+            if (value == null)
+                return defaultValue;
+            if (bool.TryParse(value.ToString(), out ret))
+                return ret;
+            if (TryParseToInt32(value, out number))
+                return number == 1;
+            return defaultValue;
+        }
+
+        /// <summary>
         /// Null or empty input gives an empty list. A single element is split into many entries by
         /// its text. Several elements give exactly one entry each.
         /// </summary>
@@ -192,7 +211,7 @@ namespace Broadcast.AddIn
                     object value = array[0];
                     if (XLApp.IsValid(value))
                     {
-                        return new System.Collections.Generic.List<string>(Broadcast.AddIn.Controls.HourGrid.Ⴜ<string, string>(RegistryUtils.Ⴀ<string>(value.ToString(), 251, 168), Broadcast.AddIn.Common.FormulaBuilder.Ⴅ(1, 1282403119, 22, typeof(Broadcast.AddIn.Integration.SubscriberSlim)), 'Ύ', 914));
+                        return new System.Collections.Generic.List<string>(value.ToString().Trim().Split(new[] { Broadcast.AddIn.Common.FormulaBuilder.Ⴅ(1, 1282403119, 22, typeof(Broadcast.AddIn.Integration.SubscriberSlim)) }, StringSplitOptions.None));
                     }
                     else
                     {
@@ -206,7 +225,7 @@ namespace Broadcast.AddIn
                     {
                         if (XLApp.IsValid(val))
                         {
-                            t.Add(RegistryUtils.Ⴀ<string>(val.ToString(), 768, 851));
+                            t.Add(val.ToString().Trim());
                         }
                         else
                         {
@@ -417,7 +436,7 @@ namespace Broadcast.AddIn
         {
             DateTime dateTimeValue = DateTime.MinValue;
             if (TryParseToDateTime(value, format, out dateTimeValue))
-                return Broadcast.AddIn.Controls.HourGrid.Ⴗ(ref dateTimeValue, 330, 269);
+                return dateTimeValue.ToOADate();
             else
                 return value;
         }
@@ -449,7 +468,7 @@ namespace Broadcast.AddIn
             {
                 return boolValue;
             }
-            else if (Broadcast.AddIn.Rtd.RtdTopic.Ⴅ<string, string>(excelValue.ToString(), Broadcast.AddIn.Properties.Resources.Ⴍ(2, 238073017, 7), 932, 'Ϻ'))
+            else if (string.Equals(excelValue.ToString(), Broadcast.AddIn.Properties.Resources.Ⴍ(2, 238073017, 7)))
             {
                 return excelValue.ToString() == Broadcast.AddIn.Controls.WizardUnConvertedCellsControl.Ⴈ('+', 1, null, 68540895);
             }

@@ -91,5 +91,13 @@ namespace Broadcast.AddIn
             // even if no member has that value.
             return default(T);
         }
+
+        /// <summary>
+        /// Hidden string (see DEVELOPERS.md): declared, not decoded.
+        /// </summary>
+        internal static string Ⴈ(object a, int b, int c, string d)
+        {
+            return null;
+        }
     }
 }

@@ -39,5 +39,13 @@ namespace Broadcast.AddIn
             Application.Interactive = Interactive;
         }
         #endregion
+
+        /// <summary>
+        /// Hidden setter (see DEVELOPERS.md): which property it sets is not known, so it does
+        /// nothing.
+        /// </summary>
+        internal static void Ⴃ<T1, T2>(T2 target, T1 value, int a, char b)
+        {
+        }
     }
 }

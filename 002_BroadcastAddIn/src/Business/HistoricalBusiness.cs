@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using static Broadcast.AddIn.Common.FormulaBuilder;
-using Paths = Broadcast.AddIn.Integration.PathFinder.Paths;
 
 namespace Broadcast.AddIn.Business {
     public class HistoricalBusiness : ContentBaseBusiness<HistoricalEntity> {
@@ -236,7 +235,7 @@ namespace Broadcast.AddIn.Business {
 				}
 			});
 
-			if (entity.SortDirection == HistoricalEntity.SortDirections.Ascending) {
+			if (entity.SortDirection == System.ComponentModel.ListSortDirection.Ascending) {
 				result = result
 						.OrderBy(e => e[Resources._date])
 						.ThenBy(e => e[Resources._time]);

@@ -56,5 +56,19 @@ namespace Broadcast.AddIn.Converter
       result = formula;
       return true;
     }
+
+    /// <summary>
+    /// Module initialisation call of the hidden code (see DEVELOPERS.md); it has no work here.
+    /// </summary>
+    internal static void ConvertCells()
+    {
+    }
+
+    /// <summary>
+    /// Same as ConvertCells, under its hidden name.
+    /// </summary>
+    internal static void Ⴗ()
+    {
+    }
   }
 }

@@ -136,7 +136,7 @@ namespace Broadcast.AddIn.Converter
                 if (string.IsNullOrEmpty(symbol))
                     return false;
 
-                symbol = RegistryUtils.Ⴀ<string>(symbol, 823, 868);
+                symbol = symbol.Trim();
 
                 string instrumentTypeName = string.Empty;
                 ManualResetEvent resetEvent = new ManualResetEvent(false);
@@ -158,15 +158,15 @@ namespace Broadcast.AddIn.Converter
                     return false;
 
                 string[] fields = null;
-                if (Broadcast.AddIn.Rtd.RtdTopic.Ⴅ<string, string>(instrumentTypeName, Broadcast.AddIn.Controls.WizardUnConvertedCellsControl.Ⴈ('^', 6, null, 68542137), 878, '̰'))
+                if (string.Equals(instrumentTypeName, Broadcast.AddIn.Controls.WizardUnConvertedCellsControl.Ⴈ('^', 6, null, 68542137)))
                 {
                     fields = BroadcastConverter.StockFieldArray;
                 }
-                else if (Broadcast.AddIn.Rtd.RtdTopic.Ⴅ<string, string>(instrumentTypeName, Broadcast.AddIn.Business.ContentHelper.Ⴐ(1, 1226550707, 1L, 4), 669, '˃'))
+                else if (string.Equals(instrumentTypeName, Broadcast.AddIn.Business.ContentHelper.Ⴐ(1, 1226550707, 1L, 4)))
                 {
                     fields = BroadcastConverter.MarketFieldArray;
                 }
-                else if (Broadcast.AddIn.Rtd.RtdTopic.Ⴅ<string, string>(instrumentTypeName, Broadcast.AddIn.Integration.RandomSubscriber.Ⴍ(27, 7, 584518124, 2), 276, 'Ŋ'))
+                else if (string.Equals(instrumentTypeName, Broadcast.AddIn.Integration.RandomSubscriber.Ⴍ(27, 7, 584518124, 2)))
                 {
                     fields = BroadcastConverter.TaxFieldArray;
                 }
@@ -285,7 +285,7 @@ namespace Broadcast.AddIn.Converter
                     // is the symbol and the third is the field, and the middle part is dropped.
                     if (item.IndexOf('(') > -1 && item.IndexOf(')') > -1)
                     {
-                        string[] parts = Broadcast.AddIn.Controls.HourGrid.Ⴜ<string, string>(item, Broadcast.AddIn.Controls.WizardUnConvertedCellsControl.Ⴈ('\u008E', 3, null, 68542089), 'ί', 947) as string[];
+                        string[] parts = item.Split(new[] { Broadcast.AddIn.Controls.WizardUnConvertedCellsControl.Ⴈ('\u008E', 3, null, 68542089) }, StringSplitOptions.None);
                         if (parts == null || parts.Length != 3)
                         {
                             valueIsValid = false;
@@ -301,7 +301,7 @@ namespace Broadcast.AddIn.Converter
 
                         if (Broadcast.AddIn.Controls.WizardConverterProgressControl.Ⴀ<string, string>(item, Log.Ⴃ(4, 419350462, 25), 'Η', 'Χ'))
                         {
-                            string[] parts = Broadcast.AddIn.Controls.HourGrid.Ⴜ<string, string>(item, Log.Ⴃ(3, 419350457, 17), 'β', 942) as string[];
+                            string[] parts = item.Split(new[] { Log.Ⴃ(3, 419350457, 17) }, StringSplitOptions.None);
                             // When the split does not give two parts, symbolCell and fieldCell
                             // keep the values from the previous match and are still written into
                             // the new formula.
@@ -313,7 +313,7 @@ namespace Broadcast.AddIn.Converter
                         }
                         else if (Broadcast.AddIn.Controls.WizardConverterProgressControl.Ⴀ<string, string>(item, global::Broadcast.AddIn.Common.FormulaBuilder.Ⴅ(5, 1282403413, 26, typeof(Broadcast.AddIn.Controls.WizardConverter)), 'Ŭ', 'Ŝ'))
                         {
-                            string[] parts = Broadcast.AddIn.Controls.HourGrid.Ⴜ<string, string>(item, global::Broadcast.AddIn.Common.FormulaBuilder.Ⴅ(2, 1282403410, 20, typeof(Broadcast.AddIn.Monitoring.ProtocolProvider)), 'Υ', 953) as string[];
+                            string[] parts = item.Split(new[] { global::Broadcast.AddIn.Common.FormulaBuilder.Ⴅ(2, 1282403410, 20, typeof(Broadcast.AddIn.Monitoring.ProtocolProvider)) }, StringSplitOptions.None);
                             if (parts != null && parts.Length == 2)
                             {
                                 symbolCell = parts[0];
@@ -322,7 +322,7 @@ namespace Broadcast.AddIn.Converter
                         }
                         else if (Broadcast.AddIn.Controls.WizardConverterProgressControl.Ⴀ<string, string>(item, Broadcast.AddIn.Integration.RandomSubscriber.Ⴍ(23, 4, 584518103, 0), 'K', '{'))
                         {
-                            string[] parts = Broadcast.AddIn.Controls.HourGrid.Ⴜ<string, string>(item, Broadcast.AddIn.Integration.RandomSubscriber.Ⴍ(11, 30, 584518099, 4), 'Ģ', 318) as string[];
+                            string[] parts = item.Split(new[] { Broadcast.AddIn.Integration.RandomSubscriber.Ⴍ(11, 30, 584518099, 4) }, StringSplitOptions.None);
                             if (parts != null && parts.Length == 2)
                             {
                                 symbolCell = parts[0] + Broadcast.AddIn.Integration.RandomSubscriber.Ⴍ(5, 11, 584518112, 3);
@@ -383,7 +383,7 @@ namespace Broadcast.AddIn.Converter
                 // references; anything else is wrapped as a literal.
                 if (XLApp.IsAddressCellValid(sSplitSym))
                 {
-                    symbol = RegistryUtils.Ⴀ<string>(string.Join(EnumExtender.Ⴈ(null, 0, 1457448332, item), sSplitSym), 16, 67);
+                    symbol = string.Join(EnumExtender.Ⴈ(null, 0, 1457448332, item), sSplitSym).Trim();
                 }
                 else
                 {
@@ -393,7 +393,7 @@ namespace Broadcast.AddIn.Converter
                 string[] sSplitField = sSplitSymField[1].Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
                 if (XLApp.IsAddressCellValid(sSplitField))
                 {
-                    field = RegistryUtils.Ⴀ<string>(string.Join(EnumExtender.Ⴈ(null, 1, 1457448333, null), sSplitField), 736, 691);
+                    field = string.Join(EnumExtender.Ⴈ(null, 1, 1457448333, null), sSplitField).Trim();
                 }
                 else
                 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Globalization;
 using AESpcNET;
-using Broadcast.Extensions;
 
 namespace Broadcast.AddIn.Entities
 {
@@ -224,5 +223,13 @@ namespace Broadcast.AddIn.Entities
         protected Dictionary<string, List<IComparable>> Filters =
             new Dictionary<string, List<IComparable>>(); 
         #endregion Fields 
+
+        /// <summary>
+        /// Hidden string (see DEVELOPERS.md): declared, not decoded.
+        /// </summary>
+        internal static string Ⴀ(int a, object b, int c, char d)
+        {
+            return null;
+        }
     }
 }

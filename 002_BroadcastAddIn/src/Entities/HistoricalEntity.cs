@@ -10,7 +10,6 @@ namespace Broadcast.AddIn.Entities
 
 	using Broadcast.AddIn.Caching;
 	using Broadcast.AddIn.Common;
-	using Broadcast.AddIn.Enums;
 
 	using ExcelDna.Integration;
 

@@ -1,4 +1,3 @@
-using Broadcast.AddIn.Model;
 using System.Windows.Forms;
 using System;
 using System.Collections.Generic;
