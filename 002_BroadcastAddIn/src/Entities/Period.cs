@@ -30,6 +30,11 @@ namespace Broadcast.AddIn.Entities
         /// integer, so a bare letter such as "d" or any free text counts as end-of-day.
         /// </summary>
         public bool IsEOD => this.Interval == 0;
+
+        /// <summary>
+        /// The end-of-day period used when a formula names none: daily.
+        /// </summary>
+        public static Period Eod => new Period(HistoricalEntity.DefaultPeriod);
         #endregion
 
         #region Constructors and Destructors
