@@ -60,7 +60,7 @@ namespace Broadcast.AddIn.Business
 
             // A busy or disconnected service is reported to the cell at once instead of queueing
             // the request.
-            if (Service.SpcAsync.IsBusy || Service.SpcAsync.ConnectionStatus == ProtocolStatus.DISCONNECTED)
+            if (Service.SpcAsync.IsBusy || Service.SpcAsync.ConnectionStatus == SpcConnectionStatus.Disconnected)
             {
                 callback.Invoke(BroadcastError.Connection);
 

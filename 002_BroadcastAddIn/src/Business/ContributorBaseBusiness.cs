@@ -22,6 +22,20 @@ namespace Broadcast.AddIn.Business
         /// </summary>
         public const string SendCommand = "SetaCampo(ISIN:{0},FLD:{1},\"VAL:{2}\",VC:1,DATAHORA:{3:d/M/y H:m:s})";
 
+        /// <summary>
+        /// Time of day of the hour entries, e.g. 09:30.
+        /// </summary>
+        public const string FormatTimeString = "HH:mm";
+
+        /// <summary>
+        /// Hidden strings: declared where the code names them; their text is not in the project.
+        /// </summary>
+        public static string Comma_separator { get { return null; } }
+
+        public static string Contribution_object_value_cannot_be_null { get { return null; } }
+
+        public static string Ⴍ(string value, int key, int check) { return null; }
+
         #endregion
 
         #region Properties
@@ -118,9 +132,9 @@ namespace Broadcast.AddIn.Business
             if (!(rule is Rule) || ((Rule)rule).IsEmpty || ((Rule)rule).ValueType == ValueType.Value)
                 return;
 
-            // Key layout: Last_Value prefix, then symbol, BcLink.Suffix, field. Symbol and field
-            // must not contain the suffix or keys may collide.
-            var key = Resources.Last_Value + symbol + BcLink.Suffix + field;
+            // Same key as the item the rule's initial reference was cached under (symbol,
+            // BcLink.Suffix, field), which is where the previous value is read from.
+            var key = string.Format(Resources.ContributorValidator_ValidateRule_InitialDynamic, symbol, BcLink.Suffix, field);
             // The key is only updated, never created here; a last value must already exist in the
             // cache for this symbol and field.
             if (!BcLink.Cache.Exists(key))
@@ -132,6 +146,14 @@ namespace Broadcast.AddIn.Business
         #endregion
 
         #region Errors
+
+        /// <summary>
+        /// The error code in the form the cell shows it.
+        /// </summary>
+        public static string GetErrorString(string error)
+        {
+            return string.Format(Resources.Broadcast_Error_Format, error);
+        }
 
         protected string HandleServerError(string symbol, string field, string value, string formattedValue, string serverError)
         {

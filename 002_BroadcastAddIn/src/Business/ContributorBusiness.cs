@@ -8,14 +8,7 @@ using Broadcast.AddIn.Contributor;
 using Broadcast.AddIn.Converter;
 using Broadcast.AddIn.Entities;
 using Broadcast.AddIn.Integration;
-using Broadcast.AddIn.Layout;
-using Broadcast.AddIn.Localization;
-using Broadcast.AddIn.Management;
 using Broadcast.AddIn.Properties;
-using Broadcast.AddIn.Sets;
-using Broadcast.AddIn.Storage;
-using Broadcast.AddIn.Tracking;
-using Broadcast.AddIn.Utils;
 
 namespace Broadcast.AddIn.Business
 {
@@ -82,9 +75,9 @@ namespace Broadcast.AddIn.Business
                 // 86397 seconds, so the send goes ahead.
                 double secs = Math.Abs(currentTime.Subtract(LastTime).TotalSeconds);
 
-                // Calls that arrive within UpdateFrequency seconds of the last accepted one return
-                // silently, with no callback, so the caller gets no status for them.
-                if (secs > BcLink.ServerConfiguration.UpdateFrequency)
+                // Calls that arrive within UpdateFrequency milliseconds of the last accepted one
+                // return silently, with no callback, so the caller gets no status for them.
+                if (secs * 1000 > BcLink.ServerConfiguration.UpdateFrequency)
                 {
                     LastTime = DateTime.Now.TimeOfDay;
                 }
@@ -166,7 +159,7 @@ namespace Broadcast.AddIn.Business
                         if (ignoreRules == false)
                         {
                             // VALIDA REGRAS (NO CACHE)
-                            var quote = ContributorValidator.GetQuoteForRule(Symbol, field, dataType);
+                            ContributorValidator.GetQuoteForRule(Symbol, field, dataType);
                             // The rule check runs against the cached value, so it must come before
                             // UpdateValue overwrites the cache with the new one.
                             if (RuleManager.IsValid(Symbol, field, dataType, value) == false)

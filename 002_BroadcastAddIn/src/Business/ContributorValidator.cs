@@ -4,7 +4,6 @@ using AESpcNET;
 using Broadcast.AddIn.Configuration;
 using Broadcast.AddIn.Contributor;
 using Broadcast.AddIn.Properties;
-using Broadcast.AddIn.Repository;
 using ExcelDna.Integration;
 
 namespace Broadcast.AddIn.Business
@@ -183,9 +182,9 @@ namespace Broadcast.AddIn.Business
 
                             }
 
-                            // Include rules use only the initial value, so the final value is
-                            // never subscribed for them.
-                            if ((rule as Rule).Condition == Condition.Include)                            
+                            // Rules without a condition use only the initial value, so the final
+                            // value is never subscribed for them.
+                            if ((rule as Rule).Condition == ConditionType.None)                            
                                 return;
                             
 
@@ -212,6 +211,15 @@ namespace Broadcast.AddIn.Business
             }
         }
 
+
+        /// <summary>
+        /// Prefix match ignoring case, so a pattern taken from a lower-cased group list still
+        /// matches an upper-case symbol or field: "ab" matches "ABC".
+        /// </summary>
+        public static bool IsWildCard(string symbolOrField, string pattern)
+        {
+            return symbolOrField.StartsWith(pattern, StringComparison.OrdinalIgnoreCase);
+        }
 
         /// <summary>
         /// One-shot subscription: after the first value that parses as a number is cached, it

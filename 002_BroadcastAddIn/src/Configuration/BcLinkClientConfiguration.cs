@@ -27,6 +27,7 @@ namespace Broadcast.AddIn.Configuration
             set { forceUpdate = value; }
         }
 
+        [XmlElement("SnapshotList")]
         public SnapshotList Snapshots
         {
             get { return snapshots; }
@@ -171,7 +172,7 @@ namespace Broadcast.AddIn.Configuration
             }
             catch (Exception ex)
             {
-                Log.Error(string.Format("Unable to load the configuration file: {0}", FilePath), ex, false);
+                Broadcast.AddIn.Log.Error(string.Format("Unable to load the configuration file: {0}", FilePath), ex, false);
             }
         }
 

@@ -4,7 +4,6 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using Broadcast.AddIn.Business;
-using Broadcast.AddIn.Controls.Templates;
 
 namespace Broadcast.AddIn.Configuration
 {

@@ -78,9 +78,9 @@ namespace Broadcast.AddIn.Configuration
             const string configdataend = "/Configuration";
 
             data = data.Trim();
-            // The XML handed to the parser begins at the first ordinal match of "/Configuration",
-            // so anything before that marker is dropped; a reply without the marker falls back to
-            // the built-in defaults.
+            // The XML handed to the parser ends with the tag holding the first ordinal match of
+            // "/Configuration", so anything after that marker is dropped; a reply without the
+            // marker falls back to the built-in defaults.
             int start = data.IndexOf(configdataend, StringComparison.Ordinal);
             if (start < 0 || String.IsNullOrEmpty(data.Substring(start)))
             {
@@ -92,14 +92,14 @@ namespace Broadcast.AddIn.Configuration
 
             try
             {
-                ParseXml(data.Substring(start));
+                ParseXml(data.Substring(0, data.IndexOf('>', start) + 1));
             }
             catch (Exception exception)
             {
                 // A parse failure is logged without being rethrown, then defaults are reparsed
                 // over whatever was set before the fault, and listeners are still notified once
                 // below.
-                Log.Error(exception, false);
+                Broadcast.AddIn.Log.Error(exception, false);
                 LoadDefaultConfiguration();
 
             }
@@ -119,7 +119,7 @@ namespace Broadcast.AddIn.Configuration
             }
             catch (Exception exception)
             {
-                Log.Error(exception, false);
+                Broadcast.AddIn.Log.Error(exception, false);
             }
         }
 

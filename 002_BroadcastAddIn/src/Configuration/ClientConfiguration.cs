@@ -7,9 +7,7 @@ using Broadcast.AddIn.Business;
 using Broadcast.AddIn.Caching;
 using Broadcast.AddIn.Converter;
 using Broadcast.AddIn.Entities;
-using Broadcast.AddIn.Enumerations;
 using Broadcast.AddIn.Integration;
-using Broadcast.AddIn.WindowsApi;
 
 namespace Broadcast.AddIn.Configuration
 {
@@ -98,7 +96,7 @@ namespace Broadcast.AddIn.Configuration
 
             var filePath = Path.Combine(folderPath, FileName + ".xml");
             var exists = File.Exists(filePath);
-            Log.Info("NewConfiguration::GetFullFilePath Value = {0}, Exists = {1}", filePath, exists);
+            Broadcast.AddIn.Log.Info("NewConfiguration::GetFullFilePath Value = {0}, Exists = {1}", filePath, exists);
 
             if (!exists)
             {
@@ -151,11 +149,11 @@ namespace Broadcast.AddIn.Configuration
                 {
                     using (XmlReader reader = XmlReader.Create(stringReader, xmlReaderSettings))
                     {
-                        // Elements are matched by name anywhere in the document, not by position,
-                        // so nesting and order in the file do not matter.
+                        // Elements are matched by local name anywhere in the document, not by
+                        // position, so nesting, order and the prefix Save writes do not matter.
                         while (reader.Read())
                         {
-                            if (reader.Name == "Log-Configuration")
+                            if (reader.LocalName == "Log")
                             {
                                 // Log.Configuration information
                                 this.Log.LogLevel = this.ToEnum<LogLevel>(reader.GetAttribute("LogLevel"), LogLevel.Off);
@@ -164,26 +162,26 @@ namespace Broadcast.AddIn.Configuration
                                 this.Log.LogType = this.ToEnum<LogType>(reader.GetAttribute("LogType"), LogType.Display);
 
                             }
-                            else if (reader.Name == "BC-Server")
+                            else if (reader.LocalName == "BcServer")
                             {
                                 BcServer.Enabled = this.ToBoolean(reader.GetAttribute("Enabled"), false);
                                 // -1 marks a LogLevel or Timeout that is absent or not a number.
                                 BcServer.LogLevel = this.ToInt32(reader.GetAttribute("LogLevel"), -1);
                                 BcServer.Timeout = this.ToInt32(reader.GetAttribute("Timeout"), -1);
                             }
-                            else if (reader.Name == "ToolTip-Function")
+                            else if (reader.LocalName == "ToolTipFunction")
                             {
                                 var enabled = reader.GetAttribute("Enabled");
                                 // Tooltips are on unless the file turns them off, unlike
-                                // BC-Server, which is off by default.
+                                // BcServer, which is off by default.
                                 this.ToolTipFunction.Enabled = this.ToBoolean(enabled, true);
                             }
-                            else if (reader.Name == "Cache-Session")
+                            else if (reader.LocalName == "CacheSession")
                             { 
-                                // Each Cache-Session element adds or updates one entry by its Key,
-                                // so a repeated key does not add a second entry.
-                                CacheSessions.AddOrUpdate(reader.GetAttribute("Key"),
-                                                          this.ToBoolean(reader.GetAttribute("IsActive"), false));
+                                // Each CacheSession element adds or updates one entry by its Name,
+                                // so a repeated name does not add a second entry.
+                                CacheSessions.AddOrUpdate(reader.GetAttribute("Name"),
+                                                          this.ToBoolean(reader.GetAttribute("Persist"), false));
                             }
                         }
                     }
@@ -191,7 +189,7 @@ namespace Broadcast.AddIn.Configuration
             }
             catch (Exception ex)
             {
-                Log.Error(String.Format("Configuration::Load - It was not possible to load the configuration file at {0}", 
+                Broadcast.AddIn.Log.Error(String.Format("Configuration::Load - It was not possible to load the configuration file at {0}", 
                             FilePath), ex, false);
                 // Errors are logged and swallowed, so a bad file only changes settings and never
                 // stops the add-in from starting.

@@ -76,7 +76,7 @@ namespace Broadcast.AddIn.Configuration
             catch (Exception ex)
             {
                 result = false;
-                Log.Error(String.Format("Can't Save the Configuration File {0}", this.FilePath), ex, false);
+                Broadcast.AddIn.Log.Error(String.Format("Can't Save the Configuration File {0}", this.FilePath), ex, false);
             }
             return result;
         }

@@ -260,7 +260,7 @@ namespace Broadcast.AddIn.Configuration
                         key = GroupType.Application.ToString();
 
                     BcLink.ScheduleTimer.Remove(key, hour.StartTime.Parse());
-                    BcLink.ScheduleTimer.Remove(key, hour.EndTime.Parse());
+                    BcLink.ScheduleTimer.Remove(key, hour.EndTime.Parse().Add(TimeSpan.FromMinutes(1)));
                 }
             }
             Hours.Clear();

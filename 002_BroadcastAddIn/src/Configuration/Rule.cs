@@ -4,7 +4,6 @@ using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 using Broadcast.AddIn.Business;
 using Broadcast.AddIn.Controls;
-using Broadcast.AddIn.Controls.RuleDialog;
 
 namespace Broadcast.AddIn.Configuration
 {

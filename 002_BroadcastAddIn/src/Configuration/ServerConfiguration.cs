@@ -75,7 +75,7 @@ namespace Broadcast.AddIn.Configuration
             {
                 // Initialized stays false, so a later Load asks the service again instead of
                 // keeping the fallback.
-                Log.Error(ex, false);
+                Broadcast.AddIn.Log.Error(ex, false);
                 LoadDefaultConfiguration();
                 Initialized = false;
             }
@@ -148,7 +148,7 @@ namespace Broadcast.AddIn.Configuration
             }
             catch (Exception ex)
             {
-                Log.Error(ex, false);
+                Broadcast.AddIn.Log.Error(ex, false);
             }
             // Listeners are notified even when the default XML failed to parse, and Initialized is
             // left untouched.

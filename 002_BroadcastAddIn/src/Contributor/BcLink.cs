@@ -307,7 +307,7 @@ namespace Broadcast.AddIn.Contributor
 			if (IsDisposed)
 				return;
 
-			BcLinkStatus bcLinkStatus = new BcLinkStatus(DataGridViewUpperCaseTextBoxCell.Ⴍ('w', 107), status, message);
+			BcLinkStatus bcLinkStatus = new BcLinkStatus(DateTime.Now, status, message);
 			// Status code plus message is the key for duplicate suppression; only the last entry
 			// is compared, so the same message can reappear after a different one.
 			string statusCode = string.Concat(status, message);
@@ -868,7 +868,7 @@ namespace Broadcast.AddIn.Contributor
 		private static void ErrorCallback(Exception ex)
 		{
 			Log.Error(ex, false);
-			StatusCollection.Add(new BcLinkStatus(DataGridViewUpperCaseTextBoxCell.Ⴍ('ȕ', 521), EnumExtender.Ⴈ(null, 6, 1457448672, null), ex.Message));
+			StatusCollection.Add(new BcLinkStatus(DateTime.Now, EnumExtender.Ⴈ(null, 6, 1457448672, null), ex.Message));
 		}
 
 		/// <summary>

@@ -6,7 +6,6 @@ using Broadcast.AddIn.Common;
 using Broadcast.AddIn.Entities;
 using Broadcast.AddIn.Controls;
 using Broadcast.AddIn.Converter;
-using Broadcast.AddIn.Utils;
 using Broadcast.AddIn.Configuration;
 using System.Runtime.InteropServices;
 using System.Security;
@@ -55,7 +54,7 @@ namespace Broadcast.AddIn.Contributor
         /// </summary>
         public string Key
         {
-            get { return RuleDialog.Ⴅ<string, object, object>(BcLinkGridUtils.Ⴈ(536856319, 8, 12), Symbol, Field, 326, 339); }
+            get { return string.Format(BcLinkGridUtils.Ⴈ(536856319, 8, 12), Symbol, Field); }
         }
 
         /// <summary>
@@ -98,7 +97,7 @@ namespace Broadcast.AddIn.Contributor
                 // The value is stored, and the time stamped, only when the check on the old and
                 // new values passes. Otherwise the assignment is silently ignored and Time keeps
                 // its last stamp.
-                if (ContentBaseEntity.Ⴄ<string, string>(valueHolder.Value, value, 161, 227))
+                if (valueHolder.Value != value)
                 {
                     // Here the time is stamped before the value is stored. ResultCallback does it
                     // in the opposite order, so code reading Time against Value must not rely on
@@ -122,7 +121,7 @@ namespace Broadcast.AddIn.Contributor
             {
                 // Same rule as Value: the error is stored and the time stamped only when the check
                 // on old and new passes.
-                if (ContentBaseEntity.Ⴄ<string, string>(errorHolder.Value, value, 1021, 959))
+                if (errorHolder.Value != value)
                 {
                     UpdateTime();
                     errorHolder.Value = value as string;
@@ -148,7 +147,7 @@ namespace Broadcast.AddIn.Contributor
             set
             {
                 // Unlike Value and Error, the callback is stored before the time is stamped.
-                if (ContentBaseEntity.Ⴄ<string, string>(resultCallbackHolder.Value, value, 41, 107))
+                if (resultCallbackHolder.Value != value)
                 {
                     resultCallbackHolder.Value = value as string;
                     UpdateTime();
@@ -166,9 +165,9 @@ namespace Broadcast.AddIn.Contributor
             fieldHolder.Value = string.Empty;
             valueHolder.Value = string.Empty;
             errorHolder.Value = string.Empty;
-            DateTime now = DataGridViewUpperCaseTextBoxCell.Ⴍ('ɲ', 622);
+            DateTime now = DateTime.Now;
             // Time holds a TimeSpan derived from the current DateTime, not the DateTime itself.
-            timeHolder.Value = Configuration.Limit.Default.Ⴍ(ref now, 279, 351);
+            timeHolder.Value = now.TimeOfDay;
             resultCallbackHolder.Value = string.Empty;
         }
 
@@ -188,7 +187,7 @@ namespace Broadcast.AddIn.Contributor
         {
             if (BcLink.IsDisposed)
                 return string.Empty;
-            string Id = RuleDialog.Ⴅ<string, object, object>(BcLinkGridUtils.Ⴈ(536856310, 1, 5), symbol, field, 763, 750);
+            string Id = string.Format(BcLinkGridUtils.Ⴈ(536856310, 1, 5), symbol, field);
             BcLinkData data = BcLink.Cache[Id] as BcLinkData;
             // A pair with no record reads as no error. This gives the same result as a cleared
             // error.
@@ -208,7 +207,7 @@ namespace Broadcast.AddIn.Contributor
             if (BcLink.IsDisposed)
                 return new BcLinkData();
 
-            string Id = RuleDialog.Ⴅ<string, object, object>(BcLinkGridUtils.Ⴈ(536856307, 4, 18), symbol, field, 373, 352);
+            string Id = string.Format(BcLinkGridUtils.Ⴈ(536856307, 4, 18), symbol, field);
             BcLinkData blData = BcLink.Cache[Id] as BcLinkData;
             if (!(blData is BcLinkData))
             {
@@ -289,7 +288,7 @@ namespace Broadcast.AddIn.Contributor
             if (BcLink.IsDisposed)
                 return;
 
-            BcLink.Cache.Remove(RuleDialog.Ⴅ<string, object, object>(BcLinkGridUtils.Ⴈ(536856307, 4, 5), symbol, field, 568, 557));
+            BcLink.Cache.Remove(string.Format(BcLinkGridUtils.Ⴈ(536856307, 4, 5), symbol, field));
         }
 
         public static void Clear(string symbol, object[] fields)
@@ -305,12 +304,12 @@ namespace Broadcast.AddIn.Contributor
                     continue;
 
                 // Fields failing this check are skipped, and no removal is attempted for them.
-                if (RandomSubscriber.Ⴀ<string>(TopicSubscriber.Ⴄ<object>(field, 989, 941), 222, 253))
+                if (string.IsNullOrEmpty(field.ToString()))
                     continue;
 
                 // Each field is removed through Remove, so the disposal check and key building
                 // stay in one place.
-                BcLinkData.Remove(symbol, TopicSubscriber.Ⴄ<object>(field, 621, 541));
+                BcLinkData.Remove(symbol, field.ToString());
             }
         }
 
@@ -322,7 +321,7 @@ namespace Broadcast.AddIn.Contributor
             if (BcLink.IsDisposed)
                 return;
 
-            string name = RuleDialog.Ⴅ<string, object, object>(BcLinkGridUtils.Ⴈ(536856306, 5, 12), symbol, field, 739, 758);
+            string name = string.Format(BcLinkGridUtils.Ⴈ(536856306, 5, 12), symbol, field);
             // A missing pair is left alone rather than created. The cached record is changed in
             // place and is not re-added.
             BcLinkData data = BcLink.Cache[name] as BcLinkData;
@@ -336,8 +335,8 @@ namespace Broadcast.AddIn.Contributor
         #region Private methods
         private void UpdateTime()
         {
-            DateTime now = DataGridViewUpperCaseTextBoxCell.Ⴍ('I', 85);
-            timeHolder.Value = Configuration.Limit.Default.Ⴍ(ref now, 100, 44);
+            DateTime now = DateTime.Now;
+            timeHolder.Value = now.TimeOfDay;
         }
         #endregion
 

@@ -1,6 +1,5 @@
 using System;
 using Broadcast.AddIn.Business;
-using Broadcast.AddIn.Contributor.BcStartStrategy;
 using ExcelDna.Integration;
 
 namespace Broadcast.AddIn.Contributor
@@ -90,10 +89,10 @@ namespace Broadcast.AddIn.Contributor
                                            Description = "Valor ou Lista de valores de campos referenciados de um range de células.")]
                                        object[] values)
         {
-            // The validator signals failure by returning a string; any non-string result, null
-            // included, lets the subscription go ahead.
+            // The validator signals failure by returning the error text; an empty string lets
+            // the subscription go ahead.
             object isError = ContributorValidator.ValidateParameters(symbol, fields, values);
-            return (isError as string) != null ? isError : Monitor.Subscribe(symbol, fields, values);
+            return !string.IsNullOrEmpty(isError as string) ? isError : Monitor.Subscribe(symbol, fields, values);
         }
     }
 }

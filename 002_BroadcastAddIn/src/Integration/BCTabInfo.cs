@@ -25,5 +25,12 @@ namespace Broadcast.AddIn.Integration
         {
 
         }
+
+        /// <summary>
+        /// Hidden call: which setting it stands for is not in the project, so it does nothing.
+        /// </summary>
+        internal static void Ⴐ<T>(T target, bool value, int key, int check)
+        {
+        }
     }
 }

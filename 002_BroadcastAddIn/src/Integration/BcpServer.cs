@@ -111,7 +111,7 @@ namespace Broadcast.AddIn.Integration
 
                     // In those two states the cell shows an empty string as a waiting value;
                     // otherwise it keeps the base result or #N/A.
-                    if(SpCli.ConnectionStatus == SpcConnectionStatus.SpcConnected ||
+                    if(SpCli.ConnectionStatus == SpcConnectionStatus.Connected ||
                         SpCli.ConnectionStatus == SpcConnectionStatus.SpcCreated)
                     { 
                         returnValue = string.Empty;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using AESpcNET;
-using Broadcast.AddIn.Utils;
 using Broadcast.AddIn.Various;
 
 namespace Broadcast.AddIn.Integration {
@@ -50,7 +49,7 @@ namespace Broadcast.AddIn.Integration {
 
             // A missing, busy or disconnected client shows the connection error in the cell; the
             // callback is not invoked in this case.
-            if (SpCli == null || SpCli.IsBusy || SpCli.ConnectionStatus == ConnectionStatus.Disconnected) {
+            if (SpCli == null || SpCli.IsBusy || SpCli.ConnectionStatus == SpcConnectionStatus.Disconnected) {
                 Log.Info(Strings.Subscription_conn_callback_connec, Key, BroadcastError.Connection);
                 base.UpdateValue(BroadcastError.Connection);
                 return;
@@ -176,6 +175,12 @@ namespace Broadcast.AddIn.Integration {
         }
 
         #region private
+        // Hidden strings: declared where the code names them; their text is not in the project.
+        private static string Plugin_0067__BcpSubscriber__0__1__received_AdviseCallback { get { return null; } }
+        private static string Plugin_0069__BcpSubscriber__0__1__received_RequestCallback { get { return null; } }
+        private static string Plugin_0076__BcpSubscriber__0__0_unsubscribed_using_SPC_API { get { return null; } }
+        private static string Plugin_0094__BcpSubscriber__0__1__connected { get { return null; } }
+
         protected override string GetKey() {
             // The hash code is appended so that two cells with the same service, topic and item
             // still get distinct keys.

@@ -55,6 +55,11 @@ public class RandomSubscriber : ObservableSubscriber
     {
     }
 
+    /// <summary>
+    /// Hidden string: declared where the code names it; its text is not in the project.
+    /// </summary>
+    internal static string Ⴍ(int a, int b, int key, int check) => null;
+
     private void TimerCallback(object state)
     {
         // _result stays 0 until the first tick has run, so that tick seeds from Next(1, 50), an

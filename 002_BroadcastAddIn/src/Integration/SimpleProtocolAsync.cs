@@ -10,7 +10,6 @@ using Broadcast.AddIn.Configuration;
 using Broadcast.AddIn.Properties;
 
 using AESpcNET;
-using Broadcast.AddIn.Windows;
 
 
 namespace Broadcast.AddIn.Integration
@@ -272,6 +271,15 @@ namespace Broadcast.AddIn.Integration
         {
             list = null;
             return !IsBusy && !String.IsNullOrEmpty(aetpId) && _quoteManager.AETPFields.TryGetValue(aetpId, out list);
+        }
+
+        /// <summary>
+        /// The column name of a quote field abbreviation, upper-cased like the field names a
+        /// worksheet call asks for.
+        /// </summary>
+        public string GetAbbreviation(string field)
+        {
+            return String.IsNullOrEmpty(field) ? field : field.ToUpper();
         }
 
         /// <summary>

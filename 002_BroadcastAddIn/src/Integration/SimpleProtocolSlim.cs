@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using AESpcNET;
-using Broadcast.AddIn.Common.CommonDataReceived.Domain.ResultReceivedStatementAggregate;
 using Broadcast.AddIn.Rtd;
 
 namespace Broadcast.AddIn.Integration {

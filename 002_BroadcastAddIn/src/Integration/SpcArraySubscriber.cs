@@ -69,7 +69,7 @@ namespace Broadcast.AddIn.Integration
 
             // With no client, a busy client or no connection, every slot shows the connection
             // error instead of opening any item.
-            if (SpCli == null || SpCli.IsBusy || SpCli.ConnectionStatus == StatusInformation.Disconnected)
+            if (SpCli == null || SpCli.IsBusy || SpCli.ConnectionStatus == SpcConnectionStatus.Disconnected)
             {
                 Notify(BroadcastError.Connection);
                 return;
@@ -188,7 +188,7 @@ namespace Broadcast.AddIn.Integration
         {
             try
             {
-                var fields = Strings.Split(Fields, Broadcast.AddIn.Service.Delimiter);
+                var fields = Strings.Split(Fields, BroadcastParameters.FieldSplit);
                 _array = new object[fields.Length];
                 _itens = new Dictionary<string, List<int>>(fields.Length);
 

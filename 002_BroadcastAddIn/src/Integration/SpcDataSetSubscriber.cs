@@ -91,7 +91,7 @@ namespace Broadcast.AddIn.Integration
                 // offline.
                 if (SpCli == null
                     || SpCli.IsBusy
-                    || SpCli.ConnectionStatus == AESpcNET.ConnectionStatus.DISCONNECTED)
+                    || SpCli.ConnectionStatus == SpcConnectionStatus.Disconnected)
                 {
                     this.Notify(BroadcastError.Connection);
                     return;

@@ -3,7 +3,6 @@ using System.Threading;
 using AESpcNET;
 using Broadcast.AddIn.Entities;
 using Broadcast.AddIn.Business;
-using Broadcast.AddIn.Service;
 using ExcelDna.Integration;
 
 namespace Broadcast.AddIn.Integration {
@@ -37,10 +36,10 @@ namespace Broadcast.AddIn.Integration {
 					return;
 				}
 				if (SpCli.IsBusy) {
-					// A busy client still falls through and sends the request; only the
-					// waiting-for-completion state returns early.
+					// A busy client still falls through and sends the request; only a
+					// disconnected one returns early, left for the reconnect to request again.
 					Notify(string.Empty);
-				} else if (SpCli.ConnectionStatus == SpCliConnectStatus.ConnCompletionWaiting) {
+				} else if (SpCli.ConnectionStatus == SpcConnectionStatus.Disconnected) {
 					if (connectionCallback != null) {
 						ConnectionAsyncCallFactory.Invoke(connectionCallback, true);
 					}

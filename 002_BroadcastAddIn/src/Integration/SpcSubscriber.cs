@@ -58,7 +58,7 @@ namespace Broadcast.AddIn.Integration
 
             // A missing, busy or disconnected client puts a connection error in the cell instead
             // of connecting.
-            if (SpCli == null || SpCli.IsBusy || SpCli.ConnectionStatus == ConnectionState.Disconnected)
+            if (SpCli == null || SpCli.IsBusy || SpCli.ConnectionStatus == SpcConnectionStatus.Disconnected)
             {
                 Log.Verbose(@"Not connecting to SPC server for key: {0}", Key, BroadcastError.Connection);
 

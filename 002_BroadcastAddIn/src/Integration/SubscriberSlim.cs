@@ -54,7 +54,12 @@ namespace Broadcast.AddIn.Integration
         /// <summary>
         /// Service, Topic and Item are stored in this object rather than in their own fields.
         /// </summary>
-        private readonly Broadcast.AddIn.Controls.Item.Ⴐ data = new Broadcast.AddIn.Controls.Item.Ⴐ();
+        private readonly Holder data = new Holder();
+
+        private sealed class Holder
+        {
+            public string Ⴓ, Ⴈ, Ⴅ;
+        }
 
         static SubscriberSlim()
         {
@@ -67,16 +72,14 @@ namespace Broadcast.AddIn.Integration
             // Service, Topic or Item afterwards leaves Key unchanged. It also takes a value
             // derived from this instance, so two subscribers with equal service, topic and item
             // need not share a key.
-            this.Key = Broadcast.AddIn.Controls.Templates.Ⴃ(
+            this.Key = string.Concat(
                 new object[]
                     {
                         service, 
                         topic, 
                         item, 
-                        Broadcast.AddIn.Controls.DataGridViewTimePickerEditingControl.Ⴍ<object>(this, '\u0325', 814)
-                    },
-                '\u03A4',
-                900);
+                        this.GetHashCode()
+                    });
             this.Service = service;
             this.Topic = topic;
             this.Item = item;

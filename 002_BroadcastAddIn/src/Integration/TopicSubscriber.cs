@@ -57,6 +57,11 @@ namespace Broadcast.AddIn.Integration
         /// gets a key of subscription
         /// </summary>
         protected abstract string GetKey();
+
+        /// <summary>
+        /// Hidden string: declared where the code names it; its text is not in the project.
+        /// </summary>
+        protected static string TopicSubscriber_0097_Connection_request_for { get { return null; } }
         #endregion
 
         #region Properties

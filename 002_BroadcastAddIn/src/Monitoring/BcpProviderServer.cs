@@ -22,6 +22,14 @@ namespace Broadcast.AddIn.Monitoring
         private bool executeInitialUpdate;
 
         /// <summary>
+        /// #N/A, the value a topic of another kind gets.
+        /// </summary>
+        private static object NotApplicableComError
+        {
+            get { return ExcelError.ExcelErrorNA.ToComError(); }
+        }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="BcpProviderServer"/> class.
         /// </summary>
         public BcpProviderServer()
@@ -82,6 +90,14 @@ namespace Broadcast.AddIn.Monitoring
             }
 
             return this.HeartbeatInterval;
+        }
+
+        /// <summary>
+        /// The server's text for the log, independent of the current culture.
+        /// </summary>
+        private string ToInvariantString()
+        {
+            return Convert.ToString(this, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>

@@ -25,6 +25,14 @@ namespace Broadcast.AddIn.Monitoring
 
         public virtual string Port { get; protected set; }
 
+        /// <summary>
+        /// Identifies this instance, so equal topic texts still give distinct keys.
+        /// </summary>
+        public object RefHandle
+        {
+            get { return GetHashCode(); }
+        }
+
         #endregion
 
         #region Constructors
@@ -68,7 +76,7 @@ namespace Broadcast.AddIn.Monitoring
                 return;
             }
 
-            if (protocol.ConnectionStatus == false)
+            if (protocol.ConnectionStatus == SpcConnectionStatus.Disconnected)
             {
                 base.UpdateValue(BroadcastError.Connection);
                 return;

@@ -9,7 +9,6 @@ using AESpcNET;
 using Broadcast.AddIn.Configuration;
 using Broadcast.AddIn.Integration;
 using Broadcast.AddIn.Properties;
-using Broadcast.AddIn.Server;
 using Timer = System.Timers.Timer;
 
 namespace Broadcast.AddIn.Monitoring

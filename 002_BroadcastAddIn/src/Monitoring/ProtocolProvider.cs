@@ -2,7 +2,6 @@ namespace Broadcast.AddIn.Monitoring
 {
     #region Using Directives
 
-    using Broadcast.AddIn.Common.Extenders;
     using System.Collections.Concurrent;
     using System.Collections.Generic;
 
