@@ -188,7 +188,7 @@ namespace Broadcast.AddIn.Integration
         {
             try
             {
-                var fields = Strings.Split(Fields, BroadcastParameters.FieldSplit);
+                var fields = Strings.Split(Fields, Broadcast.AddIn.Service.Delimiter);
                 _array = new object[fields.Length];
                 _itens = new Dictionary<string, List<int>>(fields.Length);
 
