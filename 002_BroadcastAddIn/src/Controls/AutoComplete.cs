@@ -7,8 +7,6 @@ using System.Windows.Forms;
 using Broadcast.AddIn.Business;
 using Broadcast.AddIn.Converter;
 using Broadcast.AddIn.Entities;
-using RuleDataProvider.Entities;
-using Constants = Broadcast.AddIn.Business.Constants;
 using System.Text.RegularExpressions;
 
 namespace Broadcast.AddIn.Controls {

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using AESpcNET;
 using Broadcast.AddIn.Caching;
-using Broadcast.AddIn.Configuration.ServerCommand;
 using Broadcast.AddIn.Converter;
 using Broadcast.AddIn.Entities;
 using Broadcast.AddIn.Integration;

@@ -6,7 +6,6 @@ using System.Data;
 using System.Text;
 using System.Windows.Forms;
 
-using Broadcast.AddIn.Controls.Function.Assistants.BCUserControl;
 using Broadcast.AddIn.Controls;
 using Broadcast.AddIn.Controls.Function.Assistants;
 using Broadcast.AddIn.Interfaces;
@@ -58,7 +57,7 @@ namespace Broadcast.AddIn.Controls
 
 		public DataGridVirtual()
 		{
-			SetStyle(ControlStyles.OptimizedDoubleBuffer | ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint, enabled: true);
+			SetStyle(ControlStyles.OptimizedDoubleBuffer | ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint, value: true);
 			SelectionMode = DataGridViewSelectionMode.FullRowSelect;
 			ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.DisableResizing;
 			EditMode = DataGridViewEditMode.EditProgrammatically;

@@ -107,6 +107,11 @@ namespace Broadcast.AddIn.Controls
                 return String.Format("{0}||{1}", Key, Description);
             }
             #endregion ToString
+
+            // Hidden call (DEVELOPERS.md): a setter of an unknown property; declared doing nothing.
+            internal static void Ⴅ<T, TValue>(T target, TValue value, int a, char b)
+            {
+            }
         }
 
         #endregion Inner Classes

@@ -22,12 +22,12 @@ namespace Broadcast.AddIn.Controls
     private IContainer components;
     private Button btnOk;
 
-    private Contributor.BcLinkData.Ⴗ hourControls = new Contributor.
-      BcLinkData.Ⴗ();
+    private Contributor.BcLinkData.GridHolder hourControls = new Contributor.
+      BcLinkData.GridHolder();
     public HourDialog()
     {
       InitializeComponent();
-      hourControls.jh.InitializeComponent();
+      hourControls.Grid.InitializeComponent();
       LoadHourList();
     }
 
@@ -48,7 +48,7 @@ namespace Broadcast.AddIn.Controls
         // Clones keep grid edits away from the saved configuration until OK succeeds.
         HourList.Add(item.Clone());
       }
-      hourControls.jh.DataSource = HourList;
+      hourControls.Grid.DataSource = HourList;
     }
 
     private bool SaveHourList()
@@ -79,7 +79,7 @@ namespace Broadcast.AddIn.Controls
         // With logging on, the raw message and stack trace are shown instead of the mapped text.
         if (Log.Enabled)
         {
-          text = ex.Message + Strings.vbNewLine + ex.StackTrace;
+          text = ex.Message + Constants.vbNewLine + ex.StackTrace;
         }
         else
         {
@@ -94,7 +94,7 @@ namespace Broadcast.AddIn.Controls
               text = MsgText.DBInvalidOperation;
               break;
             default:
-              text = MsgText.UnexpectedError + Strings.vbNewLine + MsgText.ContactSupport;
+              text = MsgText.UnexpectedError + Constants.vbNewLine + MsgText.ContactSupport;
               break;
           }
         }
@@ -111,7 +111,7 @@ namespace Broadcast.AddIn.Controls
       {
         HourList.Clear();
         HourList = null;
-        hourControls.jh.DataSource = null;
+        hourControls.Grid.DataSource = null;
         // The cache is cleared and then rebuilt only after the new list has been saved.
         HourManager.Clear();
         HourManager.Update();
@@ -136,12 +136,12 @@ namespace Broadcast.AddIn.Controls
     private void InitializeComponent()
     {
       btnOk = new System.Windows.Forms.Button();
-      hourControls.Ⴃ = new System.Windows.Forms.Label();
+      hourControls.Label = new System.Windows.Forms.Label();
       pnlCommands = new System.Windows.Forms.FlowLayoutPanel();
       btnCancel = new System.Windows.Forms.Button();
-      hourControls.jh = new Broadcast.AddIn.Controls.HourGrid();
+      hourControls.Grid = new Broadcast.AddIn.Controls.HourGrid();
       pnlCommands.SuspendLayout();
-      ((System.ComponentModel.ISupportInitialize)hourControls.jh).BeginInit();
+      ((System.ComponentModel.ISupportInitialize)hourControls.Grid).BeginInit();
       SuspendLayout();
       btnOk.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right;
       btnOk.Location = new System.Drawing.Point(185, 5);
@@ -152,12 +152,12 @@ namespace Broadcast.AddIn.Controls
       btnOk.Text = "OK";
       btnOk.UseVisualStyleBackColor = true;
       btnOk.Click += new System.EventHandler(btnOk_Click);
-      hourControls.Ⴃ.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
-      hourControls.Ⴃ.Dock = System.Windows.Forms.DockStyle.Bottom;
-      hourControls.Ⴃ.Location = new System.Drawing.Point(0, 229);
-      hourControls.Ⴃ.Name = "label1";
-      hourControls.Ⴃ.Size = new System.Drawing.Size(374, 2);
-      hourControls.Ⴃ.TabIndex = 6;
+      hourControls.Label.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
+      hourControls.Label.Dock = System.Windows.Forms.DockStyle.Bottom;
+      hourControls.Label.Location = new System.Drawing.Point(0, 229);
+      hourControls.Label.Name = "label1";
+      hourControls.Label.Size = new System.Drawing.Size(374, 2);
+      hourControls.Label.TabIndex = 6;
       pnlCommands.Controls.Add(btnCancel);
       pnlCommands.Controls.Add(btnOk);
       pnlCommands.Dock = System.Windows.Forms.DockStyle.Bottom;
@@ -176,28 +176,28 @@ namespace Broadcast.AddIn.Controls
       btnCancel.Text = "Cancel";
       btnCancel.UseVisualStyleBackColor = true;
       btnCancel.Click += new System.EventHandler(btnCancel_Click);
-      hourControls.jh.AllowUserToDeleteRows = false;
-      hourControls.jh.AllowUserToResizeRows = false;
-      hourControls.jh.BackgroundColor = System.Drawing.SystemColors.Window;
-      hourControls.jh.BorderStyle = System.Windows.Forms.BorderStyle.None;
-      hourControls.jh.ColumnHeadersHeightSizeMode = System.Windows.Forms.DataGridViewColumnHeadersHeightSizeMode.AutoSize;
-      hourControls.jh.Dock = System.Windows.Forms.DockStyle.Fill;
-      hourControls.jh.Location = new System.Drawing.Point(0, 0);
-      hourControls.jh.Name = "hourGridList";
-      hourControls.jh.RowHeadersVisible = false;
-      hourControls.jh.RowHeadersWidthSizeMode = System.Windows.Forms.DataGridViewRowHeadersWidthSizeMode.DisableResizing;
-      hourControls.jh.Size = new System.Drawing.Size(374, 229);
-      hourControls.jh.TabIndex = 7;
+      hourControls.Grid.AllowUserToDeleteRows = false;
+      hourControls.Grid.AllowUserToResizeRows = false;
+      hourControls.Grid.BackgroundColor = System.Drawing.SystemColors.Window;
+      hourControls.Grid.BorderStyle = System.Windows.Forms.BorderStyle.None;
+      hourControls.Grid.ColumnHeadersHeightSizeMode = System.Windows.Forms.DataGridViewColumnHeadersHeightSizeMode.AutoSize;
+      hourControls.Grid.Dock = System.Windows.Forms.DockStyle.Fill;
+      hourControls.Grid.Location = new System.Drawing.Point(0, 0);
+      hourControls.Grid.Name = "hourGridList";
+      hourControls.Grid.RowHeadersVisible = false;
+      hourControls.Grid.RowHeadersWidthSizeMode = System.Windows.Forms.DataGridViewRowHeadersWidthSizeMode.DisableResizing;
+      hourControls.Grid.Size = new System.Drawing.Size(374, 229);
+      hourControls.Grid.TabIndex = 7;
       AutoScaleDimensions = new System.Drawing.SizeF(6f, 13f);
       AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
       ClientSize = new System.Drawing.Size(374, 266);
-      Controls.Add(hourControls.jh);
-      Controls.Add(hourControls.Ⴃ);
+      Controls.Add(hourControls.Grid);
+      Controls.Add(hourControls.Label);
       Controls.Add(pnlCommands);
       Name = "HourDialog";
       Text = "Hours";
       pnlCommands.ResumeLayout(false);
-      ((System.ComponentModel.ISupportInitialize)hourControls.jh).EndInit();
+      ((System.ComponentModel.ISupportInitialize)hourControls.Grid).EndInit();
       ResumeLayout(false);
     }
   }

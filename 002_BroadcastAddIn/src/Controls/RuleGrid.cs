@@ -7,7 +7,6 @@ using Broadcast.AddIn.Common;
 using Broadcast.AddIn.Configuration;
 using Broadcast.AddIn.Converter;
 using Broadcast.AddIn.Entities;
-using Broadcast.AddIn.Enumerator;
 using Broadcast.AddIn.Properties;
 
 #endregion

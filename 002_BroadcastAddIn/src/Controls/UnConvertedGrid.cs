@@ -5,7 +5,6 @@ using Broadcast.AddIn.Business;
 using Broadcast.AddIn.Configuration;
 using Broadcast.AddIn.Converter;
 using Broadcast.AddIn.Entities;
-using Broadcast.AddIn.Resources;
 
 namespace Broadcast.AddIn.Controls
 {

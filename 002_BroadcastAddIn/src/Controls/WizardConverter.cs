@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Windows.Forms;
 using Broadcast.AddIn.Converter;
-using Broadcast.AddIn.Controls.Concrete;
 using Broadcast.AddIn.Properties;
 using ExcelDna.Integration;
 
@@ -70,7 +69,7 @@ namespace Broadcast.AddIn.Controls
         {
             if (CurrentStep == WizardConverterStep.Start && _wizardConverterStartControl.ConversionType == ConversionType.None)
             {
-                MessageBox.Show(Resources.WizardConverter_ConversionTypeMessage, Common.MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(Resources.WizardConverter_ConversionTypeMessage, BcLinkEnv.AssemblyProduct, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 e.Cancel = true;
             }
         }

@@ -166,5 +166,10 @@ namespace Broadcast.AddIn.Controls
         private System.Windows.Forms.GroupBox grpConvert;
         private System.Windows.Forms.CheckBox chkMacro;
         private System.Windows.Forms.CheckBox chkCells;
+
+        // Hidden type (DEVELOPERS.md): only named in a typeof passed to a hidden string.
+        internal class Ⴗ
+        {
+        }
     }
 }

@@ -1,8 +1,6 @@
 using System;
 using System.Windows.Forms;
 using Microsoft.Office.Interop.Excel;
-using Broadcast.AddIn.ViewModels;
-using Broadcast.AddIn.RuntimeManager;
 using Broadcast.AddIn.Common;
 
 namespace Broadcast.AddIn.Controls

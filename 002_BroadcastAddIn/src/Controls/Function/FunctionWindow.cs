@@ -2,8 +2,6 @@ using System.Windows.Forms;
 using Excel = Microsoft.Office.Interop.Excel;
 
 using Broadcast.AddIn.Common;
-using Broadcast.AddIn.ViewModels;
-using Broadcast.AddIn.RuntimeManager;
 
 namespace Broadcast.AddIn.Controls.Function
 {

@@ -8,7 +8,7 @@ using Broadcast.AddIn.Common;
 using Broadcast.AddIn.Entities;
 using AESpcNET;
 using Broadcast.AddIn.Business;
-using MultiFieldListSelector = Broadcast.AddIn.Controls.CommonLib.MultiFieldListSelector;
+using MultiFieldListSelector = Broadcast.AddIn.Controls.MultiFieldListSelector;
 using Broadcast.AddIn.Configuration;
 using Broadcast.AddIn.Properties;
 

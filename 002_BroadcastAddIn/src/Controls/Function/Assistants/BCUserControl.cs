@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Broadcast.AddIn.Integration;
 using Broadcast.AddIn.Common;
 using Broadcast.AddIn.Properties;
-using Broadcast.AddIn.Extension;
 
 namespace Broadcast.AddIn.Controls.Function.Assistants
 {
