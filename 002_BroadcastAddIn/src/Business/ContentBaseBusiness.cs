@@ -486,7 +486,7 @@ namespace Broadcast.AddIn.Business
 
                             // Each header field may expand to several quote fields, and each gets
                             // its own column keyed by its abbreviation.
-                            row.Add(key as string, altKey as IComparable, altKey.ToString());
+                            row.Add(key as string, altKey as IComparable, altKey.GetType());
                         }
                     }
                 }

@@ -8,7 +8,7 @@ using Broadcast.AddIn.Common;
 using Broadcast.AddIn.Entities;
 using AESpcNET;
 using Broadcast.AddIn.Business;
-using MultiFieldListSelector = Broadcast.AddIn.Controls.CommonLib.MultiFieldListSelector;
+using MultiFieldListSelector = Broadcast.AddIn.Controls.MultiFieldListSelector;
 using Broadcast.AddIn.Configuration;
 using Broadcast.AddIn.Properties;
 
@@ -191,7 +191,7 @@ namespace Broadcast.AddIn.Controls.Function.Assistants
 
                 // Symbol lookup is either an asynchronous search against the server or a list
                 // fetched once here, depending on what the quote manager supports.
-                if (quoteManager.HasSearchSymbols)
+                if (quoteManager.SupportsSymbolSearch)
                 {
                     symbolComboBox.AsyncSearchProvider = SearchProviderCallback;
                 }
