@@ -54,12 +54,7 @@ namespace Broadcast.AddIn.Integration
         /// <summary>
         /// Service, Topic and Item are stored in this object rather than in their own fields.
         /// </summary>
-        private readonly Holder data = new Holder();
-
-        private sealed class Holder
-        {
-            public string Ⴓ, Ⴈ, Ⴅ;
-        }
+        private readonly Broadcast.AddIn.Controls.Item.Ⴐ data = new Broadcast.AddIn.Controls.Item.Ⴐ();
 
         static SubscriberSlim()
         {
