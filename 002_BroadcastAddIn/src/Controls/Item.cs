@@ -65,15 +65,4 @@ public class Item
   /// Item key.
   /// </returns>
   public override string ToString() => Key;
-
-  /// <summary>
-  /// Holder of three strings (service, topic and item of a subscription), named as its callers
-  /// name it.
-  /// </summary>
-  internal class Ⴐ
-  {
-    internal string Ⴓ;
-    internal string Ⴈ;
-    internal string Ⴅ;
-  }
 }
