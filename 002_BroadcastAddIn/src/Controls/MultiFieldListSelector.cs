@@ -16,6 +16,16 @@ namespace Broadcast.AddIn.Controls
     {
         public class Item
         {
+            public Item()
+            {
+            }
+
+            public Item(string key, string description)
+            {
+                Key = key;
+                Description = description;
+            }
+
             public string Key { get; set; }
             public string Description { get; set; }
 

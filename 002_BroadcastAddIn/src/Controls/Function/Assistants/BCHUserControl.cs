@@ -197,7 +197,7 @@ namespace Broadcast.AddIn.Controls.Function.Assistants
                 }
                 else
                 {
-                    IEnumerable<MultiFieldListSelector.Item> items = ItemHelper.GetSymbols(quoteManager);
+                    IEnumerable<Item> items = ItemHelper.GetSymbols(quoteManager);
                     symbolComboBox.SetItems(items);
                 }
 
@@ -301,7 +301,7 @@ namespace Broadcast.AddIn.Controls.Function.Assistants
 
         #region Events
 
-        private void SearchProviderCallback(string searchText, Action<IEnumerable<MultiFieldListSelector.Item>> callback)
+        private void SearchProviderCallback(string searchText, Action<IEnumerable<Item>> callback)
         {
             quoteManager.SearchSymbols(searchText, true, (table) =>
             {
