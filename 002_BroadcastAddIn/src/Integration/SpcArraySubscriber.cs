@@ -69,7 +69,7 @@ namespace Broadcast.AddIn.Integration
 
             // With no client, a busy client or no connection, every slot shows the connection
             // error instead of opening any item.
-            if (SpCli == null || SpCli.IsBusy || SpCli.ConnectionStatus == StatusInformation.Disconnected)
+            if (SpCli == null || SpCli.IsBusy || SpCli.ConnectionStatus == SpcConnectionStatus.Disconnected)
             {
                 Notify(BroadcastError.Connection);
                 return;
