@@ -4,7 +4,6 @@ using AESpcNET;
 using Broadcast.AddIn.Configuration;
 using Broadcast.AddIn.Contributor;
 using Broadcast.AddIn.Properties;
-using Broadcast.AddIn.Repository;
 using ExcelDna.Integration;
 
 namespace Broadcast.AddIn.Business
@@ -96,32 +95,32 @@ namespace Broadcast.AddIn.Business
                 var fi = spc.GetQuoteFieldInfo(field);
                 switch (fi.DataType)
                 {
-                    case QuoteDataType.DDE_DATA_TYPE_NONE:
+                    case QuoteDataType.ariQuoteDataError:
                         result = DataType.Numeric;
                         break;
-                    case QuoteDataType.DDE_DATA_TYPE_INTEGER:
+                    case QuoteDataType.ariQuoteDataInt32:
                         break;
-                    case QuoteDataType.DDE_DATA_TYPE_CHAR:
+                    case QuoteDataType.ariQuoteDataSByte:
                         result = DataType.Numeric;
                         break;
-                    case QuoteDataType.DDE_DATA_TYPE_CHAR_SIZE:
+                    case QuoteDataType.ariQuoteDataSmallString:
                         break;
-                    case QuoteDataType.DDE_DATA_TYPE_LOGICAL:
+                    case QuoteDataType.ariQuoteDataBoolean:
                         break;
-                    case QuoteDataType.DDE_DATA_TYPE_DOUBLE:
+                    case QuoteDataType.ariQuoteDataDouble:
                         result = DataType.Numeric;
                         break;
-                    case QuoteDataType.DDE_DATA_TYPE_DATE:
+                    case QuoteDataType.ariQuoteDataDateTime:
                         break;
-                    case QuoteDataType.DDE_DATA_TYPE_TIME:
+                    case QuoteDataType.ariQuoteDataUInt32:
                         result = DataType.Text;
                         break;
-                    case QuoteDataType.DDE_DATA_TYPE_ENUMERATED:
+                    case QuoteDataType.ariQuoteDataInt16:
                         break;
-                    case QuoteDataType.DDE_DATA_TYPE_PRICE:
+                    case QuoteDataType.ariQuoteDataCurrency:
                         result = DataType.Text;
                         break;
-                    case QuoteDataType.DDE_DATA_TYPE_EXPRESSION:
+                    case QuoteDataType.ariQuoteDataBigString:
                         result = DataType.Text;
                         break;
                     default:
@@ -183,9 +182,9 @@ namespace Broadcast.AddIn.Business
 
                             }
 
-                            // Include rules use only the initial value, so the final value is
-                            // never subscribed for them.
-                            if ((rule as Rule).Condition == Condition.Include)                            
+                            // Rules without a condition use only the initial value, so the final
+                            // value is never subscribed for them.
+                            if ((rule as Rule).Condition == ConditionType.None)                            
                                 return;
                             
 
@@ -212,6 +211,15 @@ namespace Broadcast.AddIn.Business
             }
         }
 
+
+        /// <summary>
+        /// Prefix match ignoring case, so a pattern taken from a lower-cased group list still
+        /// matches an upper-case symbol or field: "ab" matches "ABC".
+        /// </summary>
+        public static bool IsWildCard(string symbolOrField, string pattern)
+        {
+            return symbolOrField.StartsWith(pattern, StringComparison.OrdinalIgnoreCase);
+        }
 
         /// <summary>
         /// One-shot subscription: after the first value that parses as a number is cached, it
