@@ -158,12 +158,9 @@ namespace Broadcast.AddIn.Properties
         internal static string FileName_bcLinkHelpFile => ResourceManager.GetString("FileName_bcLinkHelpFile", resourceCulture);
         internal static string FileName_helpFile => ResourceManager.GetString("FileName_helpFile", resourceCulture);
         internal static string FnBC_O => ResourceManager.GetString("FnBC_O", resourceCulture);
-        internal static string Function_ContentField => ResourceManager.GetString("Function_ContentField", resourceCulture);
-        internal static string Function_LastField => ResourceManager.GetString("Function_LastField", resourceCulture);
         internal static string GetConfigurationCommand => ResourceManager.GetString("GetConfigurationCommand", resourceCulture);
         internal static string IntradayIOError => ResourceManager.GetString("IntradayIOError", resourceCulture);
         internal static string ItemSeparationChar => ResourceManager.GetString("ItemSeparationChar", resourceCulture);
-        internal static string Last_Value => ResourceManager.GetString("Last_Value", resourceCulture);
         internal static string Msg_FailUnprotectWorkbook => ResourceManager.GetString("Msg_FailUnprotectWorkbook", resourceCulture);
         internal static string Msg_FailUnprotectWorksheet => ResourceManager.GetString("Msg_FailUnprotectWorksheet", resourceCulture);
         internal static string Msg_InputPassword => ResourceManager.GetString("Msg_InputPassword", resourceCulture);
