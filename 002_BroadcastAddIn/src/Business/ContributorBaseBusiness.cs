@@ -132,9 +132,9 @@ namespace Broadcast.AddIn.Business
             if (!(rule is Rule) || ((Rule)rule).IsEmpty || ((Rule)rule).ValueType == ValueType.Value)
                 return;
 
-            // Key layout: Last_Value prefix, then symbol, BcLink.Suffix, field. Symbol and field
-            // must not contain the suffix or keys may collide.
-            var key = Resources.Last_Value + symbol + BcLink.Suffix + field;
+            // Same key as the item the rule's initial reference was cached under (symbol,
+            // BcLink.Suffix, field), which is where the previous value is read from.
+            var key = string.Format(Resources.ContributorValidator_ValidateRule_InitialDynamic, symbol, BcLink.Suffix, field);
             // The key is only updated, never created here; a last value must already exist in the
             // cache for this symbol and field.
             if (!BcLink.Cache.Exists(key))

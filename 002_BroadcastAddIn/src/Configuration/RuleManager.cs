@@ -185,14 +185,14 @@ namespace Broadcast.AddIn.Configuration
                 return false;
 
             // A literal number is used directly. Any other text is treated as the name of another
-            // field of the same symbol, read from the cache.
+            // field of the same symbol, read from the cache under the item it was subscribed as.
             if (DataParser.TryParseToDecimal(comparerValue, out value))
                 return true;
 
             if (!Service.SpcAsync.IsValidField(comparerValue))
                 return false;
 
-            string key = string.Format(Resources.Function_ContentField, symbol, BcLink.Suffix, comparerValue);
+            string key = string.Format(comparerValue == rule.InitialValue ? Resources.ContributorValidator_ValidateRule_InitialField : Resources.ContributorValidator_ValidateRule_FinalField, symbol, BcLink.Suffix, comparerValue);
             object cacheItem = BcLink.Cache[key as string];
 
             //Validando se a celula ja estah no cache
@@ -264,7 +264,7 @@ namespace Broadcast.AddIn.Configuration
 
             // The last published value is read from the cache. A missing or non-numeric entry
             // counts as having no previous value.
-            string key = string.Format(Resources.Function_LastField, symbol, BcLink.Suffix, field);
+            string key = string.Format(Resources.ContributorValidator_ValidateRule_InitialDynamic, symbol, BcLink.Suffix, field);
             object cacheItem = BcLink.Cache[key as string];
             if (cacheItem == null)
                 return false;
