@@ -2,9 +2,9 @@ namespace Broadcast.AddIn.Monitoring
 {
     #region Using Directives
 
-    using Broadcast.AddIn.Common.Extenders;
     using System.Collections.Concurrent;
     using System.Collections.Generic;
+    using Broadcast.AddIn.Properties;
 
     #endregion
 
