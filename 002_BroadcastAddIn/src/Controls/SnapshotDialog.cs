@@ -75,10 +75,10 @@ namespace Broadcast.AddIn.Controls {
 					transaction.Commit();
 				}
 			} catch (Exception ex) {
-				Log.Error(ex, false);
+				Broadcast.AddIn.Log.Error(ex, false);
 				ok = false;
 				string msg = string.Empty;
-				if (Log.Enabled)
+				if (Broadcast.AddIn.Log.Enabled)
 					msg = string.Concat(ex.Message, "SafeFormat(UnhandledError0)", ex.StackTrace);
 				else if (ex is System.IO.IOException || ex is System.UnauthorizedAccessException || ex is System.Security.SecurityException)
 					msg = Resources.IntradayIOError;
