@@ -8,7 +8,7 @@ using Broadcast.AddIn.Common;
 using Broadcast.AddIn.Entities;
 using AESpcNET;
 using Broadcast.AddIn.Business;
-using MultiFieldListSelector = Broadcast.AddIn.Controls.CommonLib.MultiFieldListSelector;
+using MultiFieldListSelector = Broadcast.AddIn.Controls.MultiFieldListSelector;
 using Broadcast.AddIn.Configuration;
 using Broadcast.AddIn.Properties;
 
@@ -191,13 +191,13 @@ namespace Broadcast.AddIn.Controls.Function.Assistants
 
                 // Symbol lookup is either an asynchronous search against the server or a list
                 // fetched once here, depending on what the quote manager supports.
-                if (quoteManager.HasSearchSymbols)
+                if (quoteManager.SupportsSymbolSearch)
                 {
                     symbolComboBox.AsyncSearchProvider = SearchProviderCallback;
                 }
                 else
                 {
-                    IEnumerable<MultiFieldListSelector.Item> items = ItemHelper.GetSymbols(quoteManager);
+                    IEnumerable<Item> items = ItemHelper.GetSymbols(quoteManager);
                     symbolComboBox.SetItems(items);
                 }
 
@@ -301,7 +301,7 @@ namespace Broadcast.AddIn.Controls.Function.Assistants
 
         #region Events
 
-        private void SearchProviderCallback(string searchText, Action<IEnumerable<MultiFieldListSelector.Item>> callback)
+        private void SearchProviderCallback(string searchText, Action<IEnumerable<Item>> callback)
         {
             quoteManager.SearchSymbols(searchText, true, (table) =>
             {
