@@ -5,6 +5,7 @@ namespace Broadcast.AddIn.Monitoring
     using ExcelDna.Integration;
     using ExcelDna.Integration.Rtd;
     using global::Broadcast.AddIn.Integration;
+    using global::Broadcast.AddIn.Properties;
     using System.Collections.Generic;
 
     /// <summary>
@@ -20,6 +21,14 @@ namespace Broadcast.AddIn.Monitoring
         public const string ProgId = "BcpProviderServer";
 
         private bool executeInitialUpdate;
+
+        /// <summary>
+        /// #N/A, the value a topic of another kind gets.
+        /// </summary>
+        private static object NotApplicableComError
+        {
+            get { return ExcelError.ExcelErrorNA.ToComError(); }
+        }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="BcpProviderServer"/> class.
@@ -82,6 +91,14 @@ namespace Broadcast.AddIn.Monitoring
             }
 
             return this.HeartbeatInterval;
+        }
+
+        /// <summary>
+        /// The server's text for the log, independent of the current culture.
+        /// </summary>
+        private string ToInvariantString()
+        {
+            return Convert.ToString(this, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>
