@@ -225,7 +225,8 @@ namespace ExcelHost
             functionList.Items.AddRange(AddInHost.FunctionNames.OrderBy(n => n).Cast<object>().ToArray());
             functionList.Visible = true;
             functionList.SelectedItem = functionList.Items.Cast<string>().FirstOrDefault(n => n.Equals(name, StringComparison.OrdinalIgnoreCase));
-            Rectangle r = main.RectangleToScreen(functionList.Bounds);
+            Rectangle r = functionList.SelectedIndex < 0 ? functionList.Bounds : functionList.GetItemRectangle(functionList.SelectedIndex);
+            r = functionList.RectangleToScreen(r);
             user32stub_set_window(functionList.Handle, "__XLACOOUTER", name, r.Left, r.Top, r.Right, r.Bottom);
             user32stub_raise_event(EVENT_OBJECT_SHOW, functionList.Handle, 0, 0);
             user32stub_raise_event(EVENT_OBJECT_SELECTION, functionList.Handle, 0, 0);
