@@ -78,14 +78,14 @@ namespace Broadcast.AddIn
         }
 
         /// <summary>
-        /// Parses a whole number, also written as a decimal ("500.0" or "500,0"), into result;
-        /// result is left as it was when the text is no number.
+        /// Parses a number in the current culture, such as the text of a cell's number, into result
+        /// without its fraction; result is left as it was when the text is no number.
         /// </summary>
         public static bool TryParseBase(this string value, ref int result)
         {
             double number;
 
-            if (!DataParser.TryParseToDouble(value, out number))
+            if (!double.TryParse(value, NumberStyles.Any, CultureInfo.CurrentCulture, out number))
             {
                 return false;
             }
