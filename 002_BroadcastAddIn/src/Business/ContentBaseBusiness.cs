@@ -200,7 +200,7 @@ namespace Broadcast.AddIn.Business
                 // The error id is the run of digits just before a whitespace-and-hyphen separator
                 // in the error text, so "403 - text" gives 403; text without that pattern gives an
                 // id of zero or less and falls through to the generic cell error.
-                var id = DataParser.ToInt32(new Regex(@"(\d+)\s+-").Match(value.Value as String).Value); 
+                var id = DataParser.ToInt32(new Regex(@"(\d+)\s+-").Match(value.Value as String).Groups[1].Value); 
 
                 if (id <= 0)
                 {
