@@ -5,12 +5,14 @@ namespace Broadcast.AddIn.Common
 {
     /// <summary>
     /// Builds the text of a worksheet formula for the function assistants, one argument at a time:
-    /// ToString gives "=NAME(arg1;arg2;...)" with Excel's list separator. Text arguments are
-    /// quoted, AppendEmpty keeps an empty slot, and Empty stands for no formula at all.
+    /// ToString gives "=NAME(arg1,arg2,...)", in the English formula language that Range.Formula
+    /// takes (XLApp.SetFormula). Text arguments are quoted, AppendEmpty keeps an empty slot, and
+    /// Empty stands for no formula at all.
     /// </summary>
     public class FormulaBuilder
     {
         private const string ArgumentsPlaceholder = "<s>";
+        private const string ArgumentSeparator = ",";
         private const string FieldSeparator = ";";
         private const string OptionFormat = "{0}={1}";
 
@@ -83,7 +85,7 @@ namespace Broadcast.AddIn.Common
                 return string.Empty;
             }
 
-            return string.Concat("=", _functionName, "(", string.Join(XLApp.GetListSeparator(), _arguments), ")");
+            return string.Concat("=", _functionName, "(", string.Join(ArgumentSeparator, _arguments), ")");
         }
 
         private static string Quote(string value)
