@@ -26,6 +26,8 @@ namespace Broadcast.AddIn.Controls
         public DataGridViewBase()
         {
             AllowUserToAddRows = false;
+            // Every grid builds its own columns, so binding a list adds none for its other properties.
+            AutoGenerateColumns = false;
             BackgroundColor = SystemColors.Window;
             BorderStyle = BorderStyle.None;
             ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.DisableResizing;

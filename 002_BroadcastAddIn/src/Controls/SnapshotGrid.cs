@@ -37,6 +37,7 @@ namespace Broadcast.AddIn.Controls {
             System.Windows.Forms.DataGridViewColumn numericColumn = new DataGridViewNumericUpDownColumn();
             numericColumn.HeaderText = BCBiz.Localization.Ⴉ(0x20018B0, 2, 19);            
             numericColumn.Width = 60;
+            numericColumn.DataPropertyName = "Minutes";
             numericColumn.ToolTipText = BCBiz.Localization.ᚠ("DataGrid_Column_Min_Tip");
             (numericColumn as DataGridViewNumericUpDownColumn).Minimum = new decimal(0);
             (numericColumn as DataGridViewNumericUpDownColumn).Maximum = new decimal(999);
