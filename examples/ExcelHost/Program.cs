@@ -85,6 +85,8 @@ namespace ExcelHost
                 while ((line = Console.ReadLine()) != null)
                 {
                     string command = line;
+                    // The host's timer goes on pumping RTD, observables and macros while the input waits.
+                    if (command.StartsWith("wait ")) { Thread.Sleep(int.Parse(command.Substring(5))); continue; }
                     var done = new ManualResetEvent(false);
                     main.BeginInvoke((Action)(() => { Execute(command); done.Set(); }));
                     // A command that opens a modal dialog returns only when it closes: the next commands still run
@@ -176,10 +178,6 @@ namespace ExcelHost
                         break;
                     case "calc":
                         AddInHost.CalculateFull();
-                        break;
-                    case "wait":
-                        DateTime until = DateTime.Now.AddMilliseconds(int.Parse(rest));
-                        while (DateTime.Now < until) { Application.DoEvents(); Pump(); Thread.Sleep(20); }
                         break;
                     case "forms":
                         foreach (Form form in Application.OpenForms) Console.WriteLine("form: " + form.GetType().Name + " \"" + form.Text + "\"");
