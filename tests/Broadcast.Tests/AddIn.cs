@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Broadcast.AddIn;
 using ExcelDna.Host;
@@ -39,6 +40,9 @@ namespace Broadcast.Tests
             string bin = Path.GetDirectoryName(typeof(AddIn).Assembly.Location);
             DataFolder = Path.Combine(Path.GetTempPath(), "broadcast-tests-" + Process.GetCurrentProcess().Id);
             Copy(Path.Combine(bin, "AESpcData"), DataFolder);
+            // The test host is ended, not closed: drop the copies left by runs that are gone.
+            foreach (string old in Directory.GetDirectories(Path.GetTempPath(), "broadcast-tests-*"))
+                if (Process.GetProcesses().All(p => "broadcast-tests-" + p.Id != Path.GetFileName(old))) Directory.Delete(old, true);
             Environment.SetEnvironmentVariable("AESPC_DATA_DIR", DataFolder);
             AddInHost.ThrottleInterval = 0;
 
