@@ -273,7 +273,7 @@ namespace Broadcast.AddIn.Business {
                 if (t is ContentProxyLine) {
 					var value1 = ((ContentProxyLine)t)[aetpField.AETPFields[0]];
 					if (value1 != null) {
-						dt = DataParser.ToDateTime(value1.ToString(), Resources._date);
+						dt = DataParser.ToDateTime(value1.ToString(), Resources.DateTime_Format_D);
 
 						// Rows outside the requested range are dropped, as is any row whose date
 						// equals the previous kept row's date. Only adjacent duplicates are
