@@ -85,6 +85,8 @@ namespace ExcelHost
                 while ((line = Console.ReadLine()) != null)
                 {
                     string command = line;
+                    // The host's timer goes on pumping RTD, observables and macros while the input waits.
+                    if (command.StartsWith("wait ")) { Thread.Sleep(int.Parse(command.Substring(5))); continue; }
                     var done = new ManualResetEvent(false);
                     main.BeginInvoke((Action)(() => { Execute(command); done.Set(); }));
                     // A command that opens a modal dialog returns only when it closes: the next commands still run
@@ -177,10 +179,6 @@ namespace ExcelHost
                     case "calc":
                         AddInHost.CalculateFull();
                         break;
-                    case "wait":
-                        DateTime until = DateTime.Now.AddMilliseconds(int.Parse(rest));
-                        while (DateTime.Now < until) { Application.DoEvents(); Pump(); Thread.Sleep(20); }
-                        break;
                     case "forms":
                         foreach (Form form in Application.OpenForms) Console.WriteLine("form: " + form.GetType().Name + " \"" + form.Text + "\"");
                         break;
@@ -225,7 +223,8 @@ namespace ExcelHost
             functionList.Items.AddRange(AddInHost.FunctionNames.OrderBy(n => n).Cast<object>().ToArray());
             functionList.Visible = true;
             functionList.SelectedItem = functionList.Items.Cast<string>().FirstOrDefault(n => n.Equals(name, StringComparison.OrdinalIgnoreCase));
-            Rectangle r = main.RectangleToScreen(functionList.Bounds);
+            Rectangle r = functionList.SelectedIndex < 0 ? functionList.Bounds : functionList.GetItemRectangle(functionList.SelectedIndex);
+            r = functionList.RectangleToScreen(r);
             user32stub_set_window(functionList.Handle, "__XLACOOUTER", name, r.Left, r.Top, r.Right, r.Bottom);
             user32stub_raise_event(EVENT_OBJECT_SHOW, functionList.Handle, 0, 0);
             user32stub_raise_event(EVENT_OBJECT_SELECTION, functionList.Handle, 0, 0);
