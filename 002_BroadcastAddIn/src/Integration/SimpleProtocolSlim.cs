@@ -130,10 +130,13 @@ namespace Broadcast.AddIn.Integration {
             if (_subscribers.Count <= 0) return;
 
             // StopAdvise is called with the same callback that was used to start the advise, and
-            // only then is the entry dropped from the map.
+            // only then is the entry dropped from the map. A subscriber built anew has a key of its
+            // own, so the stored entry is found by its link and callback.
             _spConnection.StopAdvise(subscriber.Service, subscriber.Topic, subscriber.Item, subscriber.AdviseCallback);
        
-            _subscribers.TryRemove(subscriber.Key, out subscriber);
+            foreach (var stored in _subscribers.Values)
+                if (stored.Service == subscriber.Service && stored.Topic == subscriber.Topic && stored.Item == subscriber.Item && stored.AdviseCallback == subscriber.AdviseCallback)
+                    _subscribers.TryRemove(stored.Key, out _);
         }
 
         public void Connect(string service, string topic, string item, AdviseCallback adviseCallback, BoolResponseCallback statusCallback = null) {
