@@ -8,6 +8,7 @@
 //   list <function name>      select a function in the function list
 //   open <file> / save <file> open or save a workbook
 //   select <cell>             make a cell the active cell
+//   focus <other|excel>       put another window, or Excel's, in front
 //   calc / wait <ms> / forms / close / quit
 using System;
 using System.Collections.Generic;
@@ -175,6 +176,10 @@ namespace ExcelHost
                         break;
                     case "select":
                         AddInHost.Select(rest);
+                        break;
+                    case "focus":
+                        Console.WriteLine("focus " + rest + " (RTD throttle was " + application.RTD.ThrottleInterval + ")");
+                        user32stub_set_foreground(rest == "excel" ? main.Handle : IntPtr.Zero);
                         break;
                     case "calc":
                         AddInHost.CalculateFull();
