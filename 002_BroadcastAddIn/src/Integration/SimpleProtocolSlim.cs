@@ -132,8 +132,11 @@ namespace Broadcast.AddIn.Integration {
             // StopAdvise is called with the same callback that was used to start the advise, and
             // only then is the entry dropped from the map.
             _spConnection.StopAdvise(subscriber.Service, subscriber.Topic, subscriber.Item, subscriber.AdviseCallback);
-       
-            _subscribers.TryRemove(subscriber.Key, out subscriber);
+
+            // BroadcastRtdManager builds the subscriber anew, and a key takes the instance's hash: the entry
+            // to drop is the stored one with the same link and callback.
+            var stored = _subscribers.Values.FirstOrDefault(s => s.Service == subscriber.Service && s.Topic == subscriber.Topic && s.Item == subscriber.Item && s.AdviseCallback == subscriber.AdviseCallback);
+            _subscribers.TryRemove(stored != null ? stored.Key : subscriber.Key, out subscriber);
         }
 
         public void Connect(string service, string topic, string item, AdviseCallback adviseCallback, BoolResponseCallback statusCallback = null) {
