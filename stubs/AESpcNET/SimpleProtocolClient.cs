@@ -9,8 +9,8 @@
 //   fields.csv       Abbreviation;AETP;DataType;Description[;extra]   field catalogue (AETP ids joined by ',';
 //                    DataType a QuoteDataType name; "extra" rows load only when QuoteManager.Options asks)
 //   symbols.csv      symbol table (first column the symbol, second its name, then InstrumentType;Generic)
-//   permissions.csv  Symbol;Level                QuoteServiceLevel per symbol, '*' for every other symbol (a missing
-//                    or empty file fails the PermissionManager's load)
+//   permissions.csv  Symbol;Level                QuoteServiceLevel per symbol, '*' for every other symbol of symbols.csv;
+//                    None for a symbol not in symbols.csv (a missing or empty file fails the PermissionManager's load)
 //   history/<SYMBOL>.csv, history/<SYMBOL>.intraday.csv  daily / intraday rows: first column the date
 //                    (yyyyMMdd, or yyyyMMdd HH:mm), then one column per AETP id
 //   datasets/<CommandId>.csv  header of AETP ids; a command parameter naming a column filters the rows
@@ -155,8 +155,9 @@ namespace AESpcNET
         }
 
         /// <summary>
-        /// "SYMBOL.FIELD" answers the current value ("" when there is none or the symbol is refused); a known
-        /// symbol alone answers its instrument type; anything else is answered from requests.txt.
+        /// "SYMBOL.FIELD" answers the current value ("" when there is none); a refused symbol's item is not
+        /// answered, its StartAdvise refusal stands; a known symbol alone answers its instrument type; anything
+        /// else is answered from requests.txt.
         /// </summary>
         public void Request(string service, string topic, string item, TextResponseCallback callback)
         {
@@ -165,7 +166,10 @@ namespace AESpcNET
             {
                 string symbol, field, value;
                 if (SplitItem(item, out symbol, out field) && Data.IsKnownSymbol(symbol))
-                    value = Data.IsPermitted(symbol) ? QuoteValue(symbol, field) ?? string.Empty : string.Empty;
+                {
+                    if (!Data.IsPermitted(symbol)) return;
+                    value = QuoteValue(symbol, field) ?? string.Empty;
+                }
                 else if (item != null && Data.IsKnownSymbol(item.Trim()))
                     value = Data.InstrumentType(item.Trim());
                 else
@@ -386,7 +390,8 @@ namespace AESpcNET
                 _permissions = permissions;
             }
             QuoteServiceLevel level;
-            if (symbol != null && _permissions.TryGetValue(symbol, out level)) return level;
+            if (symbol == null || !IsKnownSymbol(symbol)) return QuoteServiceLevel.None;
+            if (_permissions.TryGetValue(symbol, out level)) return level;
             return _permissions.TryGetValue("*", out level) ? level : QuoteServiceLevel.None;
         }
 
