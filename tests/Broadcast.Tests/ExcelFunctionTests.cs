@@ -19,8 +19,8 @@ namespace Broadcast.Tests
         [Fact]
         public void RtdFormulaNamingBcpServerShowsTheQuote()
         {
-            AddIn.Enter("M2", "=RTD(\"BcpServer\";;\"BC\";\"BCLNK\";\"PETR4\";\"MAX\")");
-            Assert.Equal("38.8", AddIn.WaitForText("M2", "38.8"));
+            AddIn.Enter("M2", "=RTD(\"BcpServer\";;\"BC\";\"BCLNK\";\"PETR4\";\"ABE\")");
+            Assert.Equal("38.1", AddIn.WaitForText("M2", "38.1"));
         }
 
         [Fact]
