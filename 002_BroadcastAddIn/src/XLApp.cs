@@ -979,13 +979,14 @@ namespace Broadcast.AddIn
         private static void RefreshFormula(Excel.Range range)
         {
             // Rewrites the old server placeholder in the range's formulas to the current RTD
-            // server ProgID. The match is partial and case-insensitive, and any failure is
+            // server ProgID: the [ProgId] BroadcastRtdServer is registered under (its type name
+            // names no server). The match is partial and case-insensitive, and any failure is
             // swallowed by Try.
             if (range == null) { return; }
 
             Object missing = Type.Missing;
 
-            Try(() => { range.Replace("<Marc4extwServer>", "Broadcast.AddIn.Rtd.BroadcastRtdServer", Excel.XlLookAt.xlPart, Excel.XlSearchOrder.xlByRows, false, missing, missing, missing); });
+            Try(() => { range.Replace("<Marc4extwServer>", "BCPRTDSERVER", Excel.XlLookAt.xlPart, Excel.XlSearchOrder.xlByRows, false, missing, missing, missing); });
         }
 
         /// <summary> 선택된 셀의 수식을 강제 계산합니다. </summary>

@@ -91,15 +91,15 @@ namespace ExcelDna.Host
 
         #region Add-in and functions
 
-        /// <summary>Registers the add-in's [ExcelFunction] methods (not the explicit ones) and learns its RTD servers by ProgId and type name.</summary>
+        /// <summary>Registers the add-in's [ExcelFunction] methods (not the explicit ones) and learns its RTD servers under the ProgId
+        /// Excel-DNA registers for them: the [ProgId] when there is one (it replaces the type name), else the full type name.</summary>
         public static void RegisterAddIn(Assembly addIn)
         {
             if (!AddInAssemblies.Contains(addIn)) AddInAssemblies.Add(addIn);
             foreach (Type type in AddInTypes.Where(t => typeof(ExcelRtdServer).IsAssignableFrom(t) && !t.IsAbstract))
             {
-                RtdTypes[type.FullName] = type;
                 var progId = type.GetCustomAttribute<ProgIdAttribute>();
-                if (progId != null) RtdTypes[progId.Value] = type;
+                RtdTypes[progId != null ? progId.Value : type.FullName] = type;
             }
             ExcelRegistration.RegisterFunctions(ExcelRegistration.GetExcelFunctions().Where(r => !r.FunctionAttribute.ExplicitRegistration));
         }
