@@ -289,7 +289,8 @@ namespace Broadcast.AddIn.Controls {
  return;
  }
 
- if (!symbolRegex.IsMatch(e.KeyChar.ToString())) {
+ // The pattern holds the characters a symbol cannot have; those are refused.
+ if (symbolRegex.IsMatch(e.KeyChar.ToString())) {
  e.Handled = true;
  return;
  }
