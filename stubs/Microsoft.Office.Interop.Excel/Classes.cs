@@ -251,9 +251,10 @@ namespace Microsoft.Office.Interop.Excel
             set { Set(value); }
         }
 
+        /// <summary>As in Excel, in English syntax ("," between arguments) whatever the list separator the cell was typed with.</summary>
         public object Formula
         {
-            get { return Get(c => c == null ? string.Empty : c.Formula ?? AddInHost.Text(c.Value)); }
+            get { return Get(c => c == null ? string.Empty : c.Formula != null ? "=" + WorkbookFile.FileFormula(c.Formula.Substring(1)) : AddInHost.Text(c.Value)); }
             set { Set(value); }
         }
 
@@ -282,7 +283,7 @@ namespace Microsoft.Office.Interop.Excel
 
         public object FormulaArray
         {
-            get { Cell owner = ArrayOwner; return owner == null ? null : owner.Formula; }
+            get { Cell owner = ArrayOwner; return owner == null ? null : "=" + WorkbookFile.FileFormula(owner.Formula.Substring(1)); }
         }
 
         public object get_Value(object RangeValueDataType = null)

@@ -65,8 +65,8 @@ namespace Microsoft.Office.Interop.Excel
             }
         }
 
-        /// <summary>Files hold formulas with "," between arguments, as in English Excel.</summary>
-        private static string FileFormula(string formula)
+        /// <summary>Files (and Range.Formula) hold formulas with "," between arguments, as in English Excel.</summary>
+        internal static string FileFormula(string formula)
         {
             var sb = new StringBuilder(formula.Length);
             bool inString = false;
