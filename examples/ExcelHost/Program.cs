@@ -90,8 +90,8 @@ namespace ExcelHost
                     var done = new ManualResetEvent(false);
                     main.BeginInvoke((Action)(() => { Execute(command); done.Set(); }));
                     // A command that opens a modal dialog returns only when it closes: the next commands still run
-                    // inside the dialog's message loop. A wait holds the next command back until it has passed.
-                    WaitHandle.WaitAny(new WaitHandle[] { done }, command.TrimStart().StartsWith("wait ") ? Timeout.Infinite : 500);
+                    // inside the dialog's message loop.
+                    WaitHandle.WaitAny(new WaitHandle[] { done }, 500);
                     if (command.Trim() == "quit") return;
                 }
                 main.BeginInvoke((Action)main.Close);
