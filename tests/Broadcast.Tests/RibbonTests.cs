@@ -137,14 +137,15 @@ namespace Broadcast.Tests
             {
                 Application.DoEvents();
                 var fields = Find<ListBox>(form, "listBoxLeft");
-                fields.SelectedItem = fields.Items.Cast<MultiFieldListSelector.Item>().Single(i => i.Key == "ULT");
+                fields.SelectedItem = fields.Items.Cast<MultiFieldListSelector.Item>().Single(i => i.Key == "MAX");
                 Find<Button>(form, "buttonMoveToLeft").PerformClick();
                 // The symbol is typed into its box (WM_CHAR, as the keyboard sends it).
                 TextBox symbol = form.Controls.Find("autoComplete", true).Single().Controls.OfType<TextBox>().Single();
                 MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
                 foreach (char c in "PETR4") wndProc.Invoke(symbol, new object[] { Message.Create(symbol.Handle, 0x0102, (IntPtr)c, IntPtr.Zero) });
                 Find<Button>(form, "okButton").PerformClick();
-                Assert.Equal("=BC(\"PETR4\";\"ULT\")", AddInHost.GetFormula("D1"));
+                Assert.Equal("=BC(\"PETR4\",\"MAX\")", AddInHost.GetFormula("D1"));
+                Assert.Equal("38.8", AddIn.WaitForText("D1", "38.8"));
                 Assert.True(form.IsDisposed);
             }
             finally
