@@ -75,8 +75,8 @@ namespace Broadcast.Tests
             // A valid call subscribes; its send answers that the link is not connected.
             AddIn.Enter("D1", "ULT");
             AddIn.Enter("D2", "MAX");
-            AddIn.Enter("C1", formula);
-            Assert.Equal(expected, AddIn.WaitForText("C1", expected));
+            AddIn.Enter("Z1", formula);
+            Assert.Equal(expected, AddIn.WaitForText("Z1", expected));
         }
 
         [Fact]

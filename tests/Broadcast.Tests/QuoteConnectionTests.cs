@@ -27,6 +27,7 @@ namespace Broadcast.Tests
             finally
             {
                 Service.SpcAsync.Disconnect("BC", "BCLNK", "PETR4.MAX", advise);
+                AddIn.SetQuote("PETR4", "MAX", "38.80");
             }
         }
 

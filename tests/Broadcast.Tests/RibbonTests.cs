@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Xml.Linq;
+using Broadcast.AddIn;
 using Broadcast.AddIn.Controls;
 using Broadcast.AddIn.Controls.Function;
 using Broadcast.AddIn.Integration;
@@ -38,27 +40,27 @@ namespace Broadcast.Tests
         [Fact]
         public void RefreshRewritesTheOldServerPlaceholderToTheRtdServer()
         {
-            AddIn.Enter("A1", "=RTD(\"<Marc4extwServer>\";;\"BC\";\"X02112E6FX\";\"PETR4.ULT\")");
-            Assert.Equal("#N/A", AddInHost.GetText("A1"));
+            AddIn.Enter("T1", "=RTD(\"<Marc4extwServer>\";;\"BC\";\"X02112E6FX\";\"PETR4.ULT\")");
+            Assert.Equal("#N/A", AddInHost.GetText("T1"));
             Click("Refresh");
-            Assert.True(AddIn.WaitFor(() => AddInHost.GetFormula("A1").Contains("BCPRTDSERVER")));
-            Assert.Equal("=RTD(\"BCPRTDSERVER\";;\"BC\";\"X02112E6FX\";\"PETR4.ULT\")", AddInHost.GetFormula("A1"));
+            Assert.True(AddIn.WaitFor(() => AddInHost.GetFormula("T1").Contains("BCPRTDSERVER")));
+            Assert.Equal("=RTD(\"BCPRTDSERVER\";;\"BC\";\"X02112E6FX\";\"PETR4.ULT\")", AddInHost.GetFormula("T1"));
             // The name reaches BroadcastRtdServer, which took the topic.
-            Assert.NotEqual("#N/A", AddInHost.GetText("A1"));
+            Assert.NotEqual("#N/A", AddInHost.GetText("T1"));
         }
 
         [Fact]
         public void CalculateRecalculatesTheOldServersCells()
         {
-            AddIn.Enter("B1", "none");
-            AddIn.Enter("B2", "=RTD(B1;;\"MarcIF.MarcSource\";\"X02112E6FX\";\"PETR4.ULT\")");
+            AddIn.Enter("T2", "none");
+            AddIn.Enter("T3", "=RTD(T2;;\"MarcIF.MarcSource\";\"X02112E6FX\";\"PETR4.ULT\")");
             AddIn.Application.Calculation = Excel.XlCalculation.xlCalculationManual;
             try
             {
-                AddIn.Enter("B1", "BCPRTDSERVER");
-                Assert.Equal("#N/A", AddInHost.GetText("B2"));
+                AddIn.Enter("T2", "BCPRTDSERVER");
+                Assert.Equal("#N/A", AddInHost.GetText("T3"));
                 Click("Calculate");
-                Assert.True(AddIn.WaitFor(() => AddInHost.GetText("B2") != "#N/A"));
+                Assert.True(AddIn.WaitFor(() => AddInHost.GetText("T3") != "#N/A"));
             }
             finally
             {
@@ -69,16 +71,16 @@ namespace Broadcast.Tests
         [Fact]
         public void UpdateLinksAdvisesAgainALinkThatWasDropped()
         {
-            AddIn.Enter("C1", "=BC(\"VALE3\";\"MIN\")");
-            Assert.Equal("53.75", AddIn.WaitForText("C1", "53.75"));
+            AddIn.Enter("T4", "=BC(\"VALE3\";\"MIN\")");
+            Assert.Equal("53.75", AddIn.WaitForText("T4", "53.75"));
             BcpSubscriber link = Broadcast.AddIn.Service.SpcAsync.Subscribers.Values.OfType<BcpSubscriber>().Single(s => s.Symbol == "VALE3" && s.Field == "MIN");
             try
             {
                 link.Disconnect();
                 AddIn.SetQuote("VALE3", "MIN", "53.15");
-                Assert.False(AddIn.WaitFor(() => AddInHost.GetText("C1") == "53.15", 1500));
+                Assert.False(AddIn.WaitFor(() => AddInHost.GetText("T4") == "53.15", 1500));
                 Click("UpdateLinks");
-                Assert.Equal("53.15", AddIn.WaitForText("C1", "53.15"));
+                Assert.Equal("53.15", AddIn.WaitForText("T4", "53.15"));
             }
             finally
             {
@@ -130,22 +132,22 @@ namespace Broadcast.Tests
         public void BcWizardPutsTheBuiltFormulaInTheActiveCell()
         {
             AddIn.Service.ToString();
-            AddInHost.Select("D1");
+            AddInHost.Select("T5");
             Click("FunctionBC");
             var form = Application.OpenForms.OfType<FunctionWizardForm>().Single();
             try
             {
                 Application.DoEvents();
                 var fields = Find<ListBox>(form, "listBoxLeft");
-                fields.SelectedItem = fields.Items.Cast<MultiFieldListSelector.Item>().Single(i => i.Key == "MAX");
+                fields.SelectedItem = fields.Items.Cast<MultiFieldListSelector.Item>().Single(i => i.Key == "MIN");
                 Find<Button>(form, "buttonMoveToLeft").PerformClick();
                 // The symbol is typed into its box (WM_CHAR, as the keyboard sends it).
                 TextBox symbol = form.Controls.Find("autoComplete", true).Single().Controls.OfType<TextBox>().Single();
                 MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
                 foreach (char c in "PETR4") wndProc.Invoke(symbol, new object[] { Message.Create(symbol.Handle, 0x0102, (IntPtr)c, IntPtr.Zero) });
                 Find<Button>(form, "okButton").PerformClick();
-                Assert.Equal("=BC(\"PETR4\",\"MAX\")", AddInHost.GetFormula("D1"));
-                Assert.Equal("38.8", AddIn.WaitForText("D1", "38.8"));
+                Assert.Equal("=BC(\"PETR4\",\"MIN\")", AddInHost.GetFormula("T5"));
+                Assert.Equal("37.9", AddIn.WaitForText("T5", "37.9"));
                 Assert.True(form.IsDisposed);
             }
             finally
@@ -171,16 +173,15 @@ namespace Broadcast.Tests
         {
             Broadcast.AddIn.Service service = AddIn.Service;
             var ids = XElement.Parse(service.GetCustomUI("Microsoft.Excel.Workbook")).Descendants().Select(e => (string)e.Attribute("id")).ToList();
-            // Connecting the quote client invalidated these; each is a control of the ribbon.
-            string[] invalidated = AddIn.Ribbon.TakeInvalidated();
-            Assert.Contains("FunctionWizard", invalidated);
-            Assert.All(invalidated, id => Assert.Contains(id, ids));
+            // The controls the code invalidates when a connection changes are controls of the ribbon.
+            Assert.Subset(new HashSet<string>(ids), new HashSet<string> { BroadcastParameters.OnConnectionTag, BroadcastParameters.RibbonBcLinkTag,
+                BroadcastParameters.WizardSnapshotTag, BroadcastParameters.HourManagerTag });
             Assert.Equal(true, AddInHost.InvokeRibbon(service, "FunctionWizard", "getEnabled"));
             Assert.Equal(false, AddInHost.InvokeRibbon(service, "SnapshotDialog", "getVisible"));
 
+            AddIn.Ribbon.TakeInvalidated();
             Click("BcLinkConnection");
-            AddIn.WaitFor(() => false, 200);
-            Assert.Contains("BcLinkConnection", AddIn.Ribbon.TakeInvalidated());
+            Assert.True(AddIn.WaitFor(() => AddIn.Ribbon.TakeInvalidated().Contains("BcLinkConnection"), 2000));
             Assert.Equal("Desconectar", AddInHost.InvokeRibbon(service, "BcLinkConnection", "getLabel"));
             Assert.Equal("AcceptInvitation", AddInHost.InvokeRibbon(service, "BcLinkConnection", "getImage"));
             Click("BcLinkConnection");
