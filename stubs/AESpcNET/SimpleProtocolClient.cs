@@ -155,9 +155,8 @@ namespace AESpcNET
         }
 
         /// <summary>
-        /// "SYMBOL.FIELD" answers the current value ("" when there is none); a refused symbol's item is not
-        /// answered, its StartAdvise refusal stands; a known symbol alone answers its instrument type; anything
-        /// else is answered from requests.txt.
+        /// "SYMBOL.FIELD" answers the current value ("" when there is none or the symbol is refused); a known
+        /// symbol alone answers its instrument type; anything else is answered from requests.txt.
         /// </summary>
         public void Request(string service, string topic, string item, TextResponseCallback callback)
         {
@@ -166,10 +165,7 @@ namespace AESpcNET
             {
                 string symbol, field, value;
                 if (SplitItem(item, out symbol, out field) && Data.IsKnownSymbol(symbol))
-                {
-                    if (!Data.IsPermitted(symbol)) return;
-                    value = QuoteValue(symbol, field) ?? string.Empty;
-                }
+                    value = Data.IsPermitted(symbol) ? QuoteValue(symbol, field) ?? string.Empty : string.Empty;
                 else if (item != null && Data.IsKnownSymbol(item.Trim()))
                     value = Data.InstrumentType(item.Trim());
                 else

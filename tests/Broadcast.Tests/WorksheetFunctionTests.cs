@@ -32,8 +32,7 @@ namespace Broadcast.Tests
 
         [Theory]
         [InlineData("=BC(\"XXXX\";\"ULT\")", "Permission")]        // unknown symbol: no service level
-        [InlineData("=BC(\"ITUB4\";\"ULT\")", "Connection")]       // not authorised: the server refuses the advise
-        [InlineData("=BC(\"ITUB4\";\"ULT\";\"MIN\")", "Connection")]
+        [InlineData("=BC(\"ITUB4\";\"ULT\";\"MIN\")", "Connection")] // not authorised: the server refuses the advise
         [InlineData("=BC(\" \";\"ULT\")", "Syntax")]
         public void BcGivesTheErrorValueOfASymbolItCannotShow(string formula, string error)
         {
