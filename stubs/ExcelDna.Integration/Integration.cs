@@ -42,11 +42,9 @@ namespace ExcelDna.Integration
     public enum ExcelError : short
     {
         ExcelErrorNull = 0,
-        ExcelErrorDiv0 = 7,
         ExcelErrorValue = 15,
         ExcelErrorRef = 23,
         ExcelErrorName = 29,
-        ExcelErrorNum = 36,
         ExcelErrorNA = 42,
         ExcelErrorGettingData = 43
     }
@@ -88,8 +86,8 @@ namespace ExcelDna.Integration
 
     public static class ExcelDnaUtil
     {
-        /// <summary>Version of the Excel being stood in for; the host may set it before loading the add-in.</summary>
-        public static double ExcelVersion { get; set; } = 16.0;
+        /// <summary>Version of the Excel being stood in for.</summary>
+        public static double ExcelVersion { get; } = 16.0;
     }
 
     public static class ExcelIntegration
@@ -136,7 +134,6 @@ namespace ExcelDna.Integration
     {
         public virtual void OnConnection(object Application, ext_ConnectMode ConnectMode, object AddInInst, ref Array custom) { }
         public virtual void OnDisconnection(ext_DisconnectMode RemoveMode, ref Array custom) { }
-        public virtual void OnAddInsUpdate(ref Array custom) { }
         public virtual void OnStartupComplete(ref Array custom) { }
         public virtual void OnBeginShutdown(ref Array custom) { }
     }
@@ -146,16 +143,12 @@ namespace ExcelDna.Integration.Extensibility
 {
     public enum ext_ConnectMode
     {
-        ext_cm_AfterStartup = 0,
-        ext_cm_Startup = 1,
-        ext_cm_External = 2,
-        ext_cm_CommandLine = 3
+        ext_cm_Startup = 1
     }
 
     public enum ext_DisconnectMode
     {
-        ext_dm_HostShutdown = 0,
-        ext_dm_UserClosed = 1
+        ext_dm_HostShutdown = 0
     }
 }
 
@@ -164,7 +157,6 @@ namespace ExcelDna.Integration.CustomUI
     public interface IRibbonControl
     {
         string Id { get; }
-        string Tag { get; }
     }
 
     public interface IRibbonUI

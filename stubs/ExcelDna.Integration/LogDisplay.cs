@@ -1,5 +1,5 @@
 // Stand-in for Excel-DNA's log window (ExcelDna.Logging.LogDisplay): it keeps the lines written to it and shows
-// them in a plain WinForms window, or on standard output when there is no display.
+// them in a plain WinForms window.
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -10,24 +10,12 @@ namespace ExcelDna.Logging
     {
         internal static readonly List<string> Lines = new List<string>();
         private static TextBox _text;
-        private static bool _toConsole;
-
-        private static bool HasDisplay
-        {
-            get { return Environment.OSVersion.Platform != PlatformID.Unix || !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")); }
-        }
 
         /// <summary>Shows the window with the lines kept so far; later lines are added to it.</summary>
         public static void Show()
         {
             string[] lines;
             lock (Lines) lines = Lines.ToArray();
-            if (!HasDisplay)
-            {
-                if (!_toConsole) foreach (string line in lines) Console.WriteLine(line);
-                _toConsole = true;
-                return;
-            }
             if (_text == null || _text.IsDisposed)
             {
                 var form = new Form { Text = "Log Display", Width = 700, Height = 400 };
@@ -40,9 +28,8 @@ namespace ExcelDna.Logging
 
         public static void WriteLine(string format, params object[] args)
         {
-            string line = args == null || args.Length == 0 ? format : string.Format(format, args);
+            string line = string.Format(format, args);
             lock (Lines) Lines.Add(line);
-            if (_toConsole) Console.WriteLine(line);
             TextBox text = _text;
             if (text != null && !text.IsDisposed && text.IsHandleCreated)
                 text.BeginInvoke((Action)(() => text.AppendText(Environment.NewLine + line)));

@@ -51,13 +51,11 @@ namespace ExcelDna.Integration.Rtd
 
         public class Topic
         {
-            internal readonly ExcelRtdServer Server;
             internal object Value;
             internal Action Notify;
 
             protected internal Topic(ExcelRtdServer server, int topicId)
             {
-                Server = server;
                 TopicId = topicId;
             }
 

@@ -10,7 +10,6 @@ namespace ExcelDna.Integration
         public enum XlReturn
         {
             XlReturnSuccess = 0,
-            XlReturnInvCount = 4,
             XlReturnFailed = 32
         }
 
@@ -30,23 +29,13 @@ namespace ExcelDna.Integration
         {
             object result;
             XlReturn xlReturn = TryExcel(xlFunction, out result, parameters);
-            if (xlReturn != XlReturn.XlReturnSuccess) throw new XlCallException(xlReturn);
+            if (xlReturn != XlReturn.XlReturnSuccess) throw new InvalidOperationException("XlCall failed: " + xlReturn);
             return result;
         }
 
         public static XlReturn TryExcel(int xlFunction, out object result, params object[] parameters)
         {
             return AddInHost.Call(xlFunction, parameters ?? new object[0], out result);
-        }
-    }
-
-    public class XlCallException : Exception
-    {
-        public XlCall.XlReturn xlReturn;
-
-        public XlCallException(XlCall.XlReturn xlReturn) : base("XlCall failed: " + xlReturn)
-        {
-            this.xlReturn = xlReturn;
         }
     }
 

@@ -75,7 +75,7 @@ namespace ExcelDna.Host
 
         public static Sheet ActiveSheet
         {
-            get { return (ActiveBook ?? NewBook(null)).ActiveSheet; }
+            get { return (ActiveBook ?? NewBook()).ActiveSheet; }
         }
 
         public static IEnumerable<string> FunctionNames
@@ -244,9 +244,9 @@ namespace ExcelDna.Host
 
         #region Cells
 
-        public static Book NewBook(string fullName)
+        public static Book NewBook()
         {
-            var book = new Book(fullName ?? "Book" + (Books.Count + 1));
+            var book = new Book("Book" + (Books.Count + 1));
             book.AddSheet("Sheet1");
             Books.Add(book);
             ActiveBook = book;
@@ -320,11 +320,9 @@ namespace ExcelDna.Host
                 switch ((ExcelError)value)
                 {
                     case ExcelError.ExcelErrorNull: return "#NULL!";
-                    case ExcelError.ExcelErrorDiv0: return "#DIV/0!";
                     case ExcelError.ExcelErrorValue: return "#VALUE!";
                     case ExcelError.ExcelErrorRef: return "#REF!";
                     case ExcelError.ExcelErrorName: return "#NAME?";
-                    case ExcelError.ExcelErrorNum: return "#NUM!";
                     case ExcelError.ExcelErrorNA: return "#N/A";
                     default: return "#GETTING_DATA";
                 }
@@ -374,7 +372,8 @@ namespace ExcelDna.Host
             return array;
         }
 
-        private static object Scalar(object value)
+        /// <summary>The value of a reference (recorded as a precedent) or of an array's first item.</summary>
+        internal static object Scalar(object value)
         {
             value = Deref(value);
             var array = value as object[,];
@@ -678,7 +677,7 @@ namespace ExcelDna.Host
                     result = new ExcelReference(frame.Cell.Row, frame.Cell.Row, frame.Cell.Column, frame.Cell.Column, frame.Cell.Sheet.Id);
                     return XlCall.XlReturn.XlReturnSuccess;
                 case XlCall.xlfRtd:
-                    if (args.Length < 2) return XlCall.XlReturn.XlReturnInvCount;
+                    if (args.Length < 2) return XlCall.XlReturn.XlReturnFailed;
                     return Rtd(Text(args[0]), args.Skip(2).Select(Text).ToList(), out result);
                 case XlCall.xlfGetWorkspace:
                     if (Convert.ToInt32(args[0]) != 37) return XlCall.XlReturn.XlReturnFailed;
@@ -702,9 +701,7 @@ namespace ExcelDna.Host
                     result = "[" + sheet.Book.Name + "]" + sheet.Name;
                     return XlCall.XlReturn.XlReturnSuccess;
                 case XlCall.xlSheetId:
-                    Sheet named = args.Length == 0 ? ActiveSheet : Books.SelectMany(b => b.Sheets).FirstOrDefault(s => s.Name == Text(args[0]));
-                    if (named == null) return XlCall.XlReturn.XlReturnFailed;
-                    result = named.Id;
+                    result = ActiveSheet.Id;
                     return XlCall.XlReturn.XlReturnSuccess;
                 case XlCall.xlCoerce:
                     if (sheet == null) return XlCall.XlReturn.XlReturnFailed;
@@ -764,7 +761,7 @@ namespace ExcelDna.Host
             if (methodName == null) return null;
             MethodInfo method = addIn.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
             if (method == null) throw new MissingMethodException(addIn.GetType().FullName, methodName);
-            object arg = controlId == null ? (object)ribbon : new RibbonControl(controlId, (string)element.Attribute("tag"));
+            object arg = controlId == null ? (object)ribbon : new RibbonControl(controlId);
             try
             {
                 return method.Invoke(method.IsStatic ? null : addIn, new[] { arg });
@@ -810,13 +807,11 @@ namespace ExcelDna.Host
 
     public class RibbonControl : IRibbonControl
     {
-        public RibbonControl(string id, string tag)
+        public RibbonControl(string id)
         {
             Id = id;
-            Tag = tag;
         }
 
         public string Id { get; private set; }
-        public string Tag { get; private set; }
     }
 }

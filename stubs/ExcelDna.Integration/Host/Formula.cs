@@ -66,7 +66,7 @@ namespace ExcelDna.Host
         {
             if (Next('-'))
             {
-                object value = Scalar(Unary());
+                object value = AddInHost.Scalar(Unary());
                 return value is double ? -(double)value : ExcelError.ExcelErrorValue;
             }
             return Primary();
@@ -210,7 +210,7 @@ namespace ExcelDna.Host
             var rows = new List<List<object>> { new List<object>() };
             while (true)
             {
-                rows[rows.Count - 1].Add(Scalar(Unary()));
+                rows[rows.Count - 1].Add(AddInHost.Scalar(Unary()));
                 if (Next('}')) break;
                 if (Next(';')) rows.Add(new List<object>());
                 else if (!Next(',') && !Next('\\')) throw new FormatException();
@@ -219,14 +219,6 @@ namespace ExcelDna.Host
             for (int i = 0; i < rows.Count; i++)
                 for (int j = 0; j < rows[i].Count; j++) array[i, j] = rows[i][j];
             return array;
-        }
-
-        /// <summary>The value of a reference (recorded as a precedent) or of an array's first item.</summary>
-        private object Scalar(object value)
-        {
-            value = AddInHost.Deref(value);
-            var array = value as object[,];
-            return array != null ? array[0, 0] : value;
         }
 
         private void Skip()

@@ -35,7 +35,7 @@ namespace ExcelDna.Host
         internal readonly Dictionary<long, Cell> Cells = new Dictionary<long, Cell>();
 
         public Book Book { get; private set; }
-        public string Name { get; set; }
+        public string Name { get; private set; }
         public IntPtr Id { get; private set; }
         /// <summary>The selected rectangle, 0-based: row, column, last row, last column.</summary>
         public int[] Selection = { 0, 0, 0, 0 };
