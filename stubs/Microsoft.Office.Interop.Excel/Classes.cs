@@ -26,9 +26,6 @@ namespace Microsoft.Office.Interop.Excel
         public bool ScreenUpdating { get; set; } = true;
         public bool Visible { get; set; } = true;
 
-        /// <summary>Raised by Quit: the host closes.</summary>
-        public event EventHandler QuitRequested;
-
         public Range ActiveCell
         {
             get { Sheet s = AddInHost.ActiveSheet; return new RangeClass(s, s.Selection[0], s.Selection[1], s.Selection[0], s.Selection[1]); }
@@ -97,18 +94,15 @@ namespace Microsoft.Office.Interop.Excel
 
         public Workbook Add(object Template = null)
         {
-            return new WorkbookClass(AddInHost.NewBook(null));
+            return new WorkbookClass(AddInHost.NewBook());
         }
 
         public void Calculate() { AddInHost.Calculate(); }
         public void CalculateFull() { AddInHost.CalculateFull(); }
         public void CalculateFullRebuild() { AddInHost.CalculateFull(); }
 
-        public void Quit()
-        {
-            EventHandler handler = QuitRequested;
-            if (handler != null) handler(this, EventArgs.Empty);
-        }
+        /// <summary>Only XLApp.TryQuit names it, for a separate Excel process; the host here is not one to quit.</summary>
+        public void Quit() { }
     }
 
     public class WorkbookClass : Workbook, Sheets
@@ -117,7 +111,6 @@ namespace Microsoft.Office.Interop.Excel
         internal WorkbookClass(Book book) { Book = book; }
 
         public string FullName { get { return Book.FullName; } }
-        public string Name { get { return Book.Name; } }
         public bool ProtectStructure { get { return false; } }
         public bool ProtectWindows { get { return false; } }
         public Sheets Sheets { get { return this; } }
@@ -125,13 +118,7 @@ namespace Microsoft.Office.Interop.Excel
 
         object Sheets.this[object Index]
         {
-            get
-            {
-                Sheet sheet = Index is string
-                    ? Book.Sheets.FirstOrDefault(s => string.Equals(s.Name, (string)Index, StringComparison.OrdinalIgnoreCase))
-                    : Book.Sheets[Convert.ToInt32(Index) - 1];
-                return sheet == null ? null : new WorksheetClass(sheet);
-            }
+            get { return new WorksheetClass(Book.Sheets[Convert.ToInt32(Index) - 1]); }
         }
 
         public void Save() { WorkbookFile.Save(Book, Book.FullName); }
@@ -158,13 +145,12 @@ namespace Microsoft.Office.Interop.Excel
         public bool ProtectContents { get { return false; } }
         public bool ProtectDrawingObjects { get { return false; } }
         public bool ProtectScenarios { get { return false; } }
-        public RangeIndexer Range { get { return new RangeIndexer(get_Range); } }
+        public RangeIndexer Range { get { return new RangeIndexer(c => get_Range(c)); } }
 
+        /// <summary>The range an address names ("A1", "A1:C3"); the callers give no second cell.</summary>
         public Range get_Range(object Cell1, object Cell2 = null)
         {
-            var first = Cell1 as RangeClass ?? RangeClass.Parse(Sheet, Cell1.ToString());
-            var last = Cell2 as RangeClass ?? (Cell2 is string ? RangeClass.Parse(Sheet, (string)Cell2) : first);
-            return new RangeClass(first.Sheet, first.Row1, first.Column1, last.Row2, last.Column2);
+            return RangeClass.Parse(Sheet, Cell1.ToString());
         }
 
         /// <summary>From the first to the last row and column holding a value or formula (A1 on an empty sheet).</summary>
@@ -308,18 +294,14 @@ namespace Microsoft.Office.Interop.Excel
             foreach (Cell cell in UsedCells.ToList()) AddInHost.SetBlock(new Ref(Sheet, cell.Row, cell.Column, cell.Row, cell.Column), null);
         }
 
-        /// <summary>The next cell after After (or after the first cell) whose formula (or value text) holds What, wrapping round; null when none.</summary>
+        /// <summary>The next cell after After (or after the first cell) whose formula (or value text) holds What (xlFormulas, xlPart,
+        /// the only look-in and look-at the callers ask for), wrapping round; null when none.</summary>
         public Range Find(object What, object After, object LookIn, object LookAt, object SearchOrder, XlSearchDirection SearchDirection,
             object MatchCase, object MatchByte, object SearchFormat)
         {
             string what = AddInHost.Text(What);
-            bool whole = Equals(LookAt, XlLookAt.xlWhole), values = Equals(LookIn, XlFindLookIn.xlValues);
             StringComparison comparison = Equals(MatchCase, true) ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
-            _findMatch = c =>
-            {
-                string text = values ? AddInHost.Text(c.Value) : c.Formula ?? AddInHost.Text(c.Value);
-                return whole ? string.Equals(text, what, comparison) : text.IndexOf(what, comparison) >= 0;
-            };
+            _findMatch = c => (c.Formula ?? AddInHost.Text(c.Value)).IndexOf(what, comparison) >= 0;
             return FindNext(After);
         }
 

@@ -41,19 +41,16 @@ namespace Microsoft.Office.Interop.Excel
 
     public enum XlFileFormat
     {
-        xlWorkbookDefault = 51
     }
 
     public enum XlFindLookIn
     {
-        xlFormulas = -4123,
-        xlValues = -4163
+        xlFormulas = -4123
     }
 
     public enum XlLookAt
     {
-        xlPart = 2,
-        xlWhole = 1
+        xlPart = 2
     }
 
     public enum XlRangeValueDataType
@@ -139,7 +136,7 @@ namespace Microsoft.Office.Interop.Excel
     public interface Sheets
     {
         int Count { get; }
-        /// <summary>A sheet by 1-based position or by name.</summary>
+        /// <summary>A sheet by 1-based position.</summary>
         object this[object Index] { get; }
     }
 
@@ -192,9 +189,9 @@ namespace Microsoft.Office.Interop.Excel
 
     public sealed class RangeIndexer
     {
-        private readonly Func<object, object, Range> _get;
-        internal RangeIndexer(Func<object, object, Range> get) { _get = get; }
-        public Range this[object Cell1, object Cell2 = null] { get { return _get(Cell1, Cell2); } }
+        private readonly Func<object, Range> _get;
+        internal RangeIndexer(Func<object, Range> get) { _get = get; }
+        public Range this[object Cell1] { get { return _get(Cell1); } }
     }
 
     public sealed class AddressIndexer

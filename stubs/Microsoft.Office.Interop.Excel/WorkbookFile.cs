@@ -48,7 +48,6 @@ namespace Microsoft.Office.Interop.Excel
                         else target.Value = AddInHost.Text(cell.Value);
                     }
                 }
-                if (book.Sheets.Count == 0) file.Worksheets.Add("Sheet1");
                 file.SaveAs(path);
             }
         }
