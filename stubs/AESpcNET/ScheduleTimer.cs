@@ -14,8 +14,6 @@ namespace AESpcNET
 
     public class ScheduleInfo
     {
-        public string Key { get; internal set; }
-        public TimeSpan Time { get; internal set; }
     }
 
     public class SnapshotInfo
@@ -108,7 +106,7 @@ namespace AESpcNET
                 List<Tuple<string, TimeSpan, ScheduleCallback>> schedules;
                 lock (_schedules) schedules = _schedules.Where(s => s.Item2 == minute.TimeOfDay).ToList();
                 foreach (var s in schedules.Where(s => !_disposed && s.Item3 != null))
-                    s.Item3(new ScheduleInfo { Key = s.Item1, Time = s.Item2 });
+                    s.Item3(new ScheduleInfo());
                 List<Tuple<string, int, SnapshotCallback>> snapshots;
                 var minuteOfDay = (int)minute.TimeOfDay.TotalMinutes;
                 lock (_snapshots) snapshots = _snapshots.Where(s => s.Item2 > 0 && minuteOfDay % s.Item2 == 0).ToList();

@@ -23,7 +23,6 @@ typedef struct { void *hwnd, *parent; char *cls, *text; RECT rect; uint32_t pid,
 typedef struct { uint32_t min, max, pid; WINEVENTPROC proc; void *handle; } Hook;
 
 #define MAX_HOOKS 16
-#define EVENT_OBJECT_DESTROY 0x8001
 
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 static Window *windows;
@@ -101,7 +100,7 @@ void user32stub_set_foreground(void *hwnd)
     pthread_mutex_unlock(&lock);
 }
 
-/* Calls every hook whose event range and process take the event; a destroyed window is forgotten after. */
+/* Calls every hook whose event range and process take the event. */
 void user32stub_raise_event(uint32_t event, void *hwnd, int32_t idObject, int32_t idChild)
 {
     Hook called[MAX_HOOKS];
@@ -124,18 +123,6 @@ void user32stub_raise_event(uint32_t event, void *hwnd, int32_t idObject, int32_
     for (int i = 0; i < count; i++)
         called[i].proc(called[i].handle, event, hwnd, idObject, idChild, tid,
                        (uint32_t)(now.tv_sec * 1000 + now.tv_nsec / 1000000));
-
-    if (event == EVENT_OBJECT_DESTROY) {
-        pthread_mutex_lock(&lock);
-        if ((w = find(hwnd))) {
-            free(w->cls);
-            free(w->text);
-            *w = windows[--window_count];
-        }
-        if (foreground == hwnd)
-            foreground = NULL;
-        pthread_mutex_unlock(&lock);
-    }
 }
 
 /* ---- user32 ---- */
