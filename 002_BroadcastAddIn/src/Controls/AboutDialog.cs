@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Reflection;
 using System.Windows.Forms;
 using ExcelDna.Integration;
@@ -11,7 +10,6 @@ namespace Broadcast.AddIn.Controls
     /// </summary>
     public class AboutDialog : Form
     {
-        private IContainer components;
         private Label lblProduct;
         private Label lblDetails;
         private Label sepCommands;
@@ -32,15 +30,6 @@ namespace Broadcast.AddIn.Controls
         private void btnOk_Click(object sender, EventArgs e)
         {
             Close();
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && components != null)
-            {
-                components.Dispose();
-            }
-            base.Dispose(disposing);
         }
 
         private void InitializeComponent()

@@ -117,15 +117,6 @@ namespace Broadcast.AddIn.Controls
       Close();
     }
 
-    protected override void Dispose(bool disposing)
-    {
-      if (disposing && components != null)
-      {
-        components.Dispose();
-      }
-      base.Dispose(disposing);
-    }
-
     private void InitializeComponent()
     {
       btnOk = new System.Windows.Forms.Button();

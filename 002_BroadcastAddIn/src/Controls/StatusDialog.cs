@@ -83,10 +83,6 @@ namespace Broadcast.AddIn.Controls
         BcLink.ConnectionChanged -= BcLinkConnectionChanged;
         BcLink.StatusCollection.SyncContext = null;
         dgvMain.DataSource = null;
-        if (components != null)
-        {
-          components.Dispose();
-        }
       }
       base.Dispose(disposing);
     }
