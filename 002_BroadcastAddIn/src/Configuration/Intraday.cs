@@ -18,7 +18,7 @@ namespace Broadcast.AddIn.Configuration
         /// <summary>
         /// The server's deny attribute replaces the default without any range check.
         /// </summary>
-        public Intraday(int deny) : this()
+        public Intraday(int deny)
         {
             MaxDaysInterval = deny;
         }
