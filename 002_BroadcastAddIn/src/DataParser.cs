@@ -188,13 +188,9 @@ namespace Broadcast.AddIn
             bool ret;
             int number;
 
-            if (value == null)
+            if (value == null || !bool.TryParse(value.ToString(), out ret) && !TryParseToInt32(value, out number))
                 return defaultValue;
-            if (bool.TryParse(value.ToString(), out ret))
-                return ret;
-            if (TryParseToInt32(value, out number))
-                return number == 1;
-            return defaultValue;
+            return ToBoolean(value);
         }
 
         /// <summary>
