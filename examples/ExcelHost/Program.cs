@@ -33,9 +33,8 @@ namespace ExcelHost
         [DllImport("user32.dll")] static extern void user32stub_set_foreground(IntPtr hwnd);
         [DllImport("user32.dll")] static extern void user32stub_raise_event(uint winEvent, IntPtr hwnd, int idObject, int idChild);
 
-        const uint EVENT_OBJECT_CREATE = 0x8000, EVENT_OBJECT_DESTROY = 0x8001, EVENT_OBJECT_SHOW = 0x8002,
-            EVENT_OBJECT_HIDE = 0x8003, EVENT_OBJECT_FOCUS = 0x8005, EVENT_OBJECT_SELECTION = 0x8006,
-            EVENT_OBJECT_VALUECHANGE = 0x800E, EVENT_OBJECT_LOCATIONCHANGE = 0x800B;
+        const uint EVENT_OBJECT_SHOW = 0x8002, EVENT_OBJECT_FOCUS = 0x8005, EVENT_OBJECT_SELECTION = 0x8006,
+            EVENT_OBJECT_VALUECHANGE = 0x800E;
 
         static Form main;
         static TextBox formulaBar;
