@@ -29,6 +29,14 @@ namespace Broadcast.IntelliSense
             InitializeOptions();
         }
 
+        public void Dispose()
+        {
+            if (_toolTipFormulaEdit != null)
+                _toolTipFormulaEdit.Dispose();
+            if (_toolTipList != null)
+                _toolTipList.Dispose();
+        }
+
         private void InitializeOptions()
         {
             object separator = null;

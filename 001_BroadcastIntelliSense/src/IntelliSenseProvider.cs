@@ -29,8 +29,8 @@ namespace Broadcast.IntelliSense {
             ConcurrentDictionary<String, ExcelFunctionRegistration> funcMap = new ConcurrentDictionary<String, ExcelFunctionRegistration>();
             IEnumerable<ExcelFunctionRegistration> excelFuncs = ExcelRegistration.GetExcelFunctions();
             foreach (ExcelFunctionRegistration func in excelFuncs) {
-                // add functions to concurrent dictionary.
-                funcMap.TryAdd(func.FunctionAttribute.Name, func);
+                // add functions to concurrent dictionary, upper-cased as the lookups are.
+                funcMap.TryAdd(func.FunctionAttribute.Name.ToUpper(), func);
             }
             return funcMap;
         }

@@ -62,8 +62,10 @@ namespace Broadcast.IntelliSense
 
             try
             {
-                // Only the UI monitor is disposed; the provider and display are just released.
+                // The provider is just released; the display's tooltip forms are disposed.
                 _provider = null;
+                if (_display != null)
+                    _display.Dispose();
                 _display = null;
 
                 if (_uiMonitor != null)

@@ -48,8 +48,8 @@ namespace Broadcast.IntelliSense
             const BindingFlags BindFlags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
             var field = type.GetField(fieldName, BindFlags);
 
-            // If the field is absent, field is null and this throws, which Initialize swallows.
-            return field.GetValue(instance);
+            // If the field is absent there is no registry to read, and Initialize falls back.
+            return field != null ? field.GetValue(instance) : null;
         }
     }
 }

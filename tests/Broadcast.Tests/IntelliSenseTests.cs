@@ -9,7 +9,7 @@ namespace Broadcast.Tests
 {
     public class IntelliSenseTests
     {
-        [ExcelFunction(Description = "Consulta", ExplicitRegistration = true)]
+        [ExcelFunction(Name = "IsQuery", Description = "Consulta", ExplicitRegistration = true)]
         public static object ISQUERY([ExcelArgument(Name = "Ativo", Description = "Nome do ativo")] object symbol,
                                      [ExcelArgument(Name = "Tipo", Description = "Tipo da consulta")] object[] search,
                                      [ExcelArgumentEx(Name = "Opcionais", Description = "Parâmetros", LongDescription = "Parâmetros opcionais")] params object[] arguments)
