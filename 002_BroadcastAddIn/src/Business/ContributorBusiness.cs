@@ -107,8 +107,6 @@ namespace Broadcast.AddIn.Business
             SuspendRequest();
 
             // PROCESSA PARA O SERVER
-            bool isLastSnapshot = false;
-
             // The outer catch only logs and resumes. Per-field failures are caught inside the loop
             // so the remaining fields still go out.
             try
@@ -118,7 +116,7 @@ namespace Broadcast.AddIn.Business
                     // Only the last field carries the flag that triggers Notify. If that field
                     // ends early, on no change or on a validation error, the batch is reported
                     // before the earlier asynchronous sends have answered.
-                    isLastSnapshot = (index >= Fields.Length - 1);
+                    bool isLastSnapshot = (index >= Fields.Length - 1);
 
                     // PROCESSA VALORES
                     string field = XLApp.IsValid(Fields[index]) ? Fields[index].ToString().ToUpper() : String.Empty;
@@ -175,9 +173,8 @@ namespace Broadcast.AddIn.Business
                         // ENVIA PARA O SERVER
                         string message = String.Format("{0}|{1}|{2}|{3}", Symbol, field, formattedValue, DateTime.Now);
 
-                        // The reply is handled on the service's thread. isLastSnapshot is a local
-                        // captured by reference and is reassigned on every loop pass, so a reply
-                        // handled after the loop has moved on may read it as true.
+                        // The reply is handled on the service's thread. isLastSnapshot is declared
+                        // in the loop, so each reply reads the value of its own field's pass.
                         Service.SpcAsync.Execute(BcLink.ServiceName, BcLink.TopicName, message, (data) =>
                         {
                             // The object may have been disposed while the request was pending, so
