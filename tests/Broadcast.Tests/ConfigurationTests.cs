@@ -41,6 +41,19 @@ namespace Broadcast.Tests
             Assert.True(loaded.CacheSessions.Contains("quotes"));
         }
 
+        [Fact]
+        public void ClientElementsWithAClosingTagKeepTheirValues()
+        {
+            string path = Path.Combine(_folder, "client.xml");
+            File.WriteAllText(path, "<Configuration><Log LogLevel=\"Warning\" LogType=\"All\"></Log><CacheSessions>" +
+                "<CacheSession Name=\"History\" Persist=\"true\"></CacheSession></CacheSessions></Configuration>");
+            var loaded = new ClientConfiguration(path);
+            loaded.Load();
+            Assert.Equal(LogLevel.Warning, loaded.Log.LogLevel);
+            Assert.Equal(LogType.All, loaded.Log.LogType);
+            Assert.True(Assert.Single(loaded.CacheSessions).Persist);
+        }
+
         // A file that can't be read must not stop the add-in: error logging to a file, and the file is rewritten so.
         [Theory]
         [InlineData("\r\n   \r\n")]

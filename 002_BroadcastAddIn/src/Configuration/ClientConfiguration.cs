@@ -151,8 +151,12 @@ namespace Broadcast.AddIn.Configuration
                     {
                         // Elements are matched by local name anywhere in the document, not by
                         // position, so nesting, order and the prefix Save writes do not matter.
+                        // Only start tags are read; an end tag carries no attributes.
                         while (reader.Read())
                         {
+                            if (reader.NodeType != XmlNodeType.Element)
+                                continue;
+
                             if (reader.LocalName == "Log")
                             {
                                 // Log.Configuration information
