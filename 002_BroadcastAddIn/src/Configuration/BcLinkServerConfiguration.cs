@@ -140,8 +140,8 @@ namespace Broadcast.AddIn.Configuration
                     while (xmlReader.Read())
                     {
                         // Elements are matched by name wherever they appear; a later element with
-                        // the same name overwrites an earlier one.
-                        if (!string.IsNullOrEmpty(xmlReader.Name))
+                        // the same name overwrites an earlier one. End tags carry no Value.
+                        if (xmlReader.NodeType == XmlNodeType.Element && !string.IsNullOrEmpty(xmlReader.Name))
                         {
                             switch (xmlReader.Name)
                             {
