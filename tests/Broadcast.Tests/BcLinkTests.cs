@@ -2,14 +2,17 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
 using System.Xml.Serialization;
 using AESpcNET;
 using Broadcast.AddIn;
 using Broadcast.AddIn.Business;
 using Broadcast.AddIn.Configuration;
 using Broadcast.AddIn.Contributor;
+using Broadcast.AddIn.Controls;
 using Xunit;
 
 namespace Broadcast.Tests
@@ -170,6 +173,29 @@ namespace Broadcast.Tests
             reloaded.Load();
             Assert.True(reloaded.Snapshots.ForceUpdate);
             Assert.Equal(2, reloaded.Snapshots.Count);
+        }
+
+        [Fact]
+        public void SnapshotDialogStaysOpenWhenItsSaveFails()
+        {
+            // Save fails here (the serializer's namespace is a hidden string, ConfigurationSection.cs:100); the user shuts
+            // the error box, and the dialog stays open with the edits.
+            Configure("");
+            var dialog = new SnapshotDialog();
+            var user = new System.Windows.Forms.Timer { Interval = 200 };
+            user.Tick += (s, e) => { foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToArray()) box.Close(); };
+            try
+            {
+                dialog.Show();
+                user.Start();
+                ((Button)typeof(SnapshotDialog).GetField("btnOk", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).PerformClick();
+                Assert.False(dialog.IsDisposed);
+            }
+            finally
+            {
+                user.Dispose();
+                dialog.Dispose();
+            }
         }
     }
 }

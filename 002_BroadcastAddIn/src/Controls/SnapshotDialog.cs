@@ -59,7 +59,7 @@ namespace Broadcast.AddIn.Controls {
 		private bool SaveSnapshotList() {
 			bool ok = true;
 
-			// Returning false here skips the error message, yet OK still calls Update and closes.
+			// Returning false here skips the error message, yet OK still calls Update; the dialog stays open.
 			if (BcLink.ClientConfiguration == null) return false;
 
 			try {
@@ -92,7 +92,8 @@ namespace Broadcast.AddIn.Controls {
 		}
 
 		private void btnOk_Click(object sender, EventArgs e) {
-			if (this.SaveSnapshotList()) {
+			bool saved = this.SaveSnapshotList();
+			if (saved) {
 				// The working list is dropped and unbound before SnapshotManager.Clear so the grid
 				// stops showing stale copies.
 				this.SnapshotList.Clear();
@@ -107,7 +108,10 @@ namespace Broadcast.AddIn.Controls {
 			// then holds.
 			SnapshotManager.Update();
 
-			base.Close();
+			// The dialog closes only when saving succeeded; on failure the edits stay in the grid
+			// for another try.
+			if (saved)
+				base.Close();
 		}
 
 		private void btnCancel_Click(object sender, EventArgs e) {
