@@ -99,8 +99,8 @@ namespace Broadcast.AddIn.Contributor
           }
         }
 
-        entry = this.Subscribers[key];
-        if (entry == null)
+        // TryGetValue, as an unsubscribe on another thread may remove the key meanwhile.
+        if (!this.Subscribers.TryGetValue(key, out entry) || entry == null)
         {
           continue;
         }
