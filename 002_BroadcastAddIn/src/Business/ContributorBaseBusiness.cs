@@ -281,6 +281,9 @@ namespace Broadcast.AddIn.Business
             // otherwise the text is parsed with the edit format.
             if (DataParser.TryParseToDouble(data.ToString(), out value))
             {
+                // FromOADate throws outside its range, -657435 to 2958466 (both excluded).
+                if (!(value > -657435.0 && value < 2958466.0))
+                    return false;
                 date = DateTime.FromOADate(value);
                 text = date.ToString(DataParser.DefaultDateFormat);
             }
