@@ -443,7 +443,12 @@ namespace Broadcast.AddIn.Contributor
 			{
 				//close dialogs
 				Disconnect();
-				// The snapshot dialog is not closed here.
+				if (SnapshotDialog != null)
+				{
+					SnapshotDialog.Dispose();
+					SnapshotDialog = null;
+				}
+
 				if (StatusDialog != null)
 				{
 					StatusDialog.Dispose();
@@ -464,6 +469,9 @@ namespace Broadcast.AddIn.Contributor
 
 				//this writes log status
 				WriteLogStatus();
+
+				//stop schedule timer
+				StopScheduleTimer();
 
 				//remove cache
 				if (Cache != null)
