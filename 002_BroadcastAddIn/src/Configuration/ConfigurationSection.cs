@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Globalization;
 using System.IO;
 using System.Xml;
@@ -14,6 +15,8 @@ namespace Broadcast.AddIn.Configuration
 
         private string filePath;
         private ConfigurationLoadedCallback configurationLoaded;
+        // A serializer built from a type mapping is not cached by the framework; one per type is kept here.
+        private static readonly ConcurrentDictionary<Type, XmlSerializer> serializers = new ConcurrentDictionary<Type, XmlSerializer>();
       
 
         #endregion
@@ -97,7 +100,7 @@ namespace Broadcast.AddIn.Configuration
 
             // An empty namespace set keeps the xsi and xsd declarations off the root element.
             ns = new XmlSerializerNamespaces(new[] { XmlQualifiedName.Empty });
-            xmlSerializer = new XmlSerializer(new XmlReflectionImporter("De==akQ`k0Q\u007f|vVYenwr(\u0086\u0081ym~,\u008c\u0080\u0080\u0085\u0014").ImportTypeMapping(this.GetType()));
+            xmlSerializer = serializers.GetOrAdd(this.GetType(), type => new XmlSerializer(new XmlReflectionImporter("De==akQ`k0Q\u007f|vVYenwr(\u0086\u0081ym~,\u008c\u0080\u0080\u0085\u0014").ImportTypeMapping(type)));
             xmlWriterSettings = new XmlWriterSettings();
             xmlWriterSettings.Indent = true;
             // The XML is built in memory and written with one call, so the file is only touched
