@@ -26,6 +26,27 @@ namespace Broadcast.Tests
         }
 
         [Fact]
+        public void EmptiedSessionStaysEmptyAndAnEmptyFileGivesAnEmptyCache()
+        {
+            InSession(true, (root, session) =>
+            {
+                CacheProvider first = CacheFactory.Create(session);
+                first["A1"] = new CacheReference(3, 2);
+                first.Dispose();
+                string file = Directory.GetFiles(root, session + ".txt", SearchOption.AllDirectories)[0];
+                CacheProvider second = CacheFactory.Create(session);
+                second.Clear();
+                second.Dispose();
+                Assert.False(CacheFactory.Create(session).Exists("A1"));
+
+                File.WriteAllBytes(file, new byte[0]);
+                CacheProvider third = CacheFactory.Create(session);
+                third["A2"] = new CacheReference(1, 1);
+                Assert.True(third.Exists("A2"));
+            });
+        }
+
+        [Fact]
         public void UnreadableSessionFileGivesAnEmptyCacheAndIsRemoved()
         {
             InSession(true, (root, session) =>

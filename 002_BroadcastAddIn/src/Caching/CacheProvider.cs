@@ -297,8 +297,12 @@ namespace Broadcast.AddIn.Caching
             if (cache.Cache == null)
                 return;
 
+            // An emptied cache removes the old file, so its entries do not come back next session.
             if (cache.Cache.Count <= 0)
+            {
+                TryDelete(filePath);
                 return;
+            }
 
             TrySaveState(filePath);
 
@@ -313,7 +317,8 @@ namespace Broadcast.AddIn.Caching
 
             bool isSuccess = true;
 
-            deserialized = null;
+            // deserialized is the cache field itself, so an empty file leaves an empty cache, not null.
+            deserialized = new ConcurrentDictionary<string, object>();
 
             try
             {
