@@ -374,11 +374,10 @@ namespace Broadcast.AddIn
       }
 
       /// <summary>
-      /// Removing the sort also empties the list, and views get a Reset from Clear.
+      /// Removing the sort keeps the items in their current order.
       /// </summary>
       public void RemoveSort()
       {
-         Clear();
          _sortProperty = null;
       }
 
@@ -569,11 +568,6 @@ namespace Broadcast.AddIn
           newIndex = GetSortedIndex(item);
           base.Insert(newIndex, item);
           OnListChanged(new ListChangedEventArgs(ListChangedType.ItemAdded, newIndex));
-
-          // One ItemMoved with new index first and old index second follows the delete/add pair,
-          // so views that track moves and views that track adds and deletes both see the
-          // relocation.
-          OnListChanged(new ListChangedEventArgs(ListChangedType.ItemMoved, newIndex, index));
         }
         else
         {
