@@ -48,6 +48,15 @@ namespace Broadcast.Tests
             Assert.Equal(nominal, entity.IsNominal);
         }
 
+        [Fact]
+        public void HistoryIntradayPeriodIsKept()
+        {
+            AddIn.Service.ToString();
+            var entity = new HistoricalEntity(null, "PETR4", "DRF;ULT", DateTime.Today, DateTime.Today, new object[] { "PERIODO=I15" });
+            entity.InitializeProperties();
+            Assert.Equal("n15", entity.Period.Value);
+        }
+
         public static IEnumerable<object[]> DataSetOptions()
         {
             yield return new object[] { new object[0], ListSortDirection.Ascending, "", false, -1 };
@@ -71,6 +80,7 @@ namespace Broadcast.Tests
         [Theory]
         [InlineData("EVT=dividendo", "Dividendo extra", 45659.0, true)]
         [InlineData("EVT=dividendo", "Juros", 45659.0, false)]
+        [InlineData("evt=dividendo", "Juros", 45659.0, false)]
         [InlineData("DAT=45658;45660", "Juros", 45660.0, true)]
         [InlineData("DAT=45658;45660", "Juros", 45661.0, false)]
         [InlineData("DAT=45658;45659;45661", "Juros", 45660.0, false)]

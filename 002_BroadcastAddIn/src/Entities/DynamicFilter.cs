@@ -68,10 +68,10 @@ namespace Broadcast.AddIn.Entities
                 if (string.IsNullOrEmpty(item.Key))
                     continue;
 
-                if (!properties.Properties.ContainsKey(item.Key))
+                if (!properties.ContainsProperty(item.Key))
                     continue;
 
-                if (!Contains(properties.Properties[item.Key] as IComparable, item.Value))
+                if (!Contains(properties[item.Key], item.Value))
                     return false;
             }
 

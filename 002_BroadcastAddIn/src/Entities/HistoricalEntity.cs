@@ -27,10 +27,10 @@ namespace Broadcast.AddIn.Entities
 		public static HashSet<string> ValidPeriods =
 			new HashSet<string>
 			{
-				@"D",
-				@"D1",
-				@"M1",
-				@"M5"
+				@"n",
+				@"d",
+				@"w",
+				@"m"
 			};
 
 		private readonly object[] _arguments;
