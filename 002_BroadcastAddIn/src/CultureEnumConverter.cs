@@ -105,11 +105,13 @@ namespace Broadcast.AddIn
             CultureEnumAttribute enumAttribute = null;
 
             // Enum.GetName returns null for a value with no named field, such as a combined flags
-            // value.
-            FieldInfo memberInfo = m_type.GetField(Enum.GetName(m_type, value));
+            // value; such a value falls through to its plain ToString.
+            string name = Enum.GetName(m_type, value);
+            FieldInfo memberInfo = name != null ? m_type.GetField(name) : null;
 
 
-            enumAttribute = Attribute.GetCustomAttribute(memberInfo, typeof(CultureEnumAttribute)) as CultureEnumAttribute;
+            if (memberInfo != null)
+                enumAttribute = Attribute.GetCustomAttribute(memberInfo, typeof(CultureEnumAttribute)) as CultureEnumAttribute;
 
 
             if (enumAttribute != null)
