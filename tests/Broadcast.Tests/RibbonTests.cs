@@ -103,6 +103,8 @@ namespace Broadcast.Tests
                 AddInHost.SetCell("A2", "=BC|*!PHSTCK1");
                 AddInHost.SetCell("A3", "=RTD(\"AE.RTD\",ITEM,B3)");
                 AddInHost.SetCell("B3", "SVCTOPIC");
+                AddInHost.SetCell("A4", "=RTD(\"AE.RTD\",ITEM,B4)");
+                AddInHost.SetCell("B4", "SVC.TOPIC");
                 AddIn.Application.ActiveWorkbook.SaveAs(Path.Combine(folder, "new.xlsx"));
                 File.Copy(Path.Combine(folder, "new.xlsx"), file);
                 AddIn.Application.Workbooks.Open(file);
@@ -112,6 +114,7 @@ namespace Broadcast.Tests
                 Find<Button>(wizard, "NextButton").PerformClick();
                 Assert.Equal(WizardConverterStep.UnConvertedCells, wizard.CurrentStep);
                 Assert.Equal("=rtd(\"ae.rtd\", \"\", SVC, TOPIC )", AddInHost.GetFormula("A1"));
+                Assert.Equal("=rtd(\"ae.rtd\", \"\", !SVC!, !TOPIC! )", AddInHost.GetFormula("A4"));
                 Assert.Equal(new[] { "$A$2", "$A$3" }, wizard.UnConvertedCellList.Select(c => c.Address));
                 Assert.Equal(file + ".bak", wizard.BackupFileName);
                 Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(wizard.BackupFileName));

@@ -13,7 +13,7 @@ namespace Broadcast.AddIn.Converter
             // Groups: 1 is "rtd", 2 the first argument, 3 the literal ITEM, 4 the service/topic
             // argument, either a quoted string or text up to the next ")". Lazy quantifiers keep
             // one match from running across several rtd calls in the same formula.
-            RTDPattern = new Regex(@"(rtd)\((.*?\S) *[,] *(ITEM) *[,] *(.*?\)|\"".*?\"") *[)]", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+            RTDPattern = new Regex(@"(rtd)\((.*?\S) *[,] *(ITEM) *[,] *(\"".*?\""|.*?) *[)]", RegexOptions.IgnoreCase | RegexOptions.Compiled);
         }
 
         #region IFormulaConverter Members
@@ -25,6 +25,7 @@ namespace Broadcast.AddIn.Converter
         public bool TryConvert(Microsoft.Office.Interop.Excel.Worksheet workSheet, object cell, out string value)
         {
             value = string.Empty;
+            _exception = null;
             if (cell == null)
                 return false;
 
@@ -103,7 +104,7 @@ namespace Broadcast.AddIn.Converter
                         if (split.Length != 2) { continue; }
 
                         dde_service = "!" + split[0] + "!" + "";
-                        dde_topic = "" + split[1] + "";
+                        dde_topic = "!" + split[1] + "!";
                     }
 
                     // Every occurrence of the matched text is replaced, so duplicate calls in one
