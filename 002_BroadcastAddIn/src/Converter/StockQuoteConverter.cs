@@ -302,13 +302,17 @@ namespace Broadcast.AddIn.Converter
                         if (Broadcast.AddIn.Controls.WizardConverterProgressControl.Ⴀ<string, string>(item, Log.Ⴃ(4, 419350462, 25), 'Η', 'Χ'))
                         {
                             string[] parts = item.Split(new[] { Log.Ⴃ(3, 419350457, 17) }, StringSplitOptions.None);
-                            // When the split does not give two parts, symbolCell and fieldCell
-                            // keep the values from the previous match and are still written into
-                            // the new formula.
+                            // When the split does not give two parts, the match is skipped as not
+                            // converted, as with an item that splits badly above.
                             if (parts != null && parts.Length == 2)
                             {
                                 symbolCell = parts[0];
                                 fieldCell = parts[1];
+                            }
+                            else
+                            {
+                                valueIsValid = false;
+                                continue;
                             }
                         }
                         else if (Broadcast.AddIn.Controls.WizardConverterProgressControl.Ⴀ<string, string>(item, global::Broadcast.AddIn.Common.FormulaBuilder.Ⴅ(5, 1282403413, 26, typeof(Broadcast.AddIn.Controls.WizardConverter)), 'Ŭ', 'Ŝ'))
@@ -319,6 +323,11 @@ namespace Broadcast.AddIn.Converter
                                 symbolCell = parts[0];
                                 fieldCell = Broadcast.AddIn.Integration.RandomSubscriber.Ⴍ(12, 4, 584518114, 1) + parts[1];
                             }
+                            else
+                            {
+                                valueIsValid = false;
+                                continue;
+                            }
                         }
                         else if (Broadcast.AddIn.Controls.WizardConverterProgressControl.Ⴀ<string, string>(item, Broadcast.AddIn.Integration.RandomSubscriber.Ⴍ(23, 4, 584518103, 0), 'K', '{'))
                         {
@@ -327,6 +336,11 @@ namespace Broadcast.AddIn.Converter
                             {
                                 symbolCell = parts[0] + Broadcast.AddIn.Integration.RandomSubscriber.Ⴍ(5, 11, 584518112, 3);
                                 fieldCell = parts[1];
+                            }
+                            else
+                            {
+                                valueIsValid = false;
+                                continue;
                             }
                         }
                         else if (!ExtractCells(workSheet, item, out symbolCell, out fieldCell))
