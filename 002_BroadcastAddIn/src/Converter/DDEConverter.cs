@@ -32,7 +32,7 @@ namespace Broadcast.AddIn.Converter
         /// <summary>
         /// Shared by all instances and matched without regard to case.
         /// </summary>
-        private static Regex DDEPattern = new Regex("bc\\|\\*\\![A-Z]{6}[0-9]+[^!;]*[^\\d\\w<>]*[\"0-9-;=MQYDOCZGAVFrez%|,.\\s]+(\\S)*", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        private static Regex DDEPattern = new Regex("bc\\|\\*\\!([A-Z]{6})[0-9]+[^!;]*[^\\d\\w<>]*[\"0-9-;=MQYDOCZGAVFrez%|,.\\s]+(\\S)*", RegexOptions.IgnoreCase | RegexOptions.Compiled);
         private Exception _exception;
         #endregion
 

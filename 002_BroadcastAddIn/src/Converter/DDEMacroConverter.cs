@@ -48,7 +48,7 @@ namespace Broadcast.AddIn.Converter
       string ids = match2.Groups["1"].Value;
       if (string.IsNullOrWhiteSpace(ids))
         return false;
-      if (ids.IndexOf(";", StringComparison.OrdinalIgnoreCase) == -1)
+      if (ids.IndexOf(";", StringComparison.OrdinalIgnoreCase) > -1)
         ids = ids.Replace(";", ",");
       ids = "{\"" + ids + "\"}";
       // Replace swaps every occurrence of the matched text in the formula, not only the first.
