@@ -222,6 +222,8 @@ namespace Broadcast.AddIn
                 WriteLastCOMException();
                 WriteModuleList();
 
+                AppDomain.CurrentDomain.FirstChanceException -= CurrentDomainFirstChanceException;
+
                 // Close the Log File Stream
                 if (_writer != null)
                 {

@@ -43,7 +43,7 @@ namespace Broadcast.AddIn
                 StackFrame stackFrame = stackTrace.GetFrame(i);
                 if (IsMethodToBeIncluded(stackFrame))
                 {
-                    stringBuilder.Append(MethodCallLog(stackFrame));
+                    stringBuilder.AppendLine(MethodCallLog(stackFrame));
                 }
             }
             return stringBuilder.ToString();

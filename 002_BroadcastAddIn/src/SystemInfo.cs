@@ -96,7 +96,7 @@ namespace Broadcast.AddIn
 
             try
             {
-                var key = Registry.LocalMachine.OpenSubKey(CentralProcessorRegistry, RegistryKeyPermissionCheck.ReadSubTree);
+                using (var key = Registry.LocalMachine.OpenSubKey(CentralProcessorRegistry, RegistryKeyPermissionCheck.ReadSubTree))
                 if (key != null)
                 {
                     var processorNameString = key.GetValue(ProcessorNameKey);
@@ -338,7 +338,7 @@ namespace Broadcast.AddIn
                         if (keyName.StartsWith("v") == false)
                             continue;
 
-                        var smallSubKey = subKey.OpenSubKey(keyName);
+                        using var smallSubKey = subKey.OpenSubKey(keyName);
                         var name = (string)smallSubKey.GetValue("Version", string.Empty);
                         var servicePack = smallSubKey.GetValue("SP", string.Empty).ToString();
                         var install = smallSubKey.GetValue("Install", string.Empty).ToString();
@@ -355,7 +355,7 @@ namespace Broadcast.AddIn
 
                         foreach (var childName in smallSubKey.GetSubKeyNames())
                         {
-                            var childKey = smallSubKey.OpenSubKey(childName);
+                            using var childKey = smallSubKey.OpenSubKey(childName);
                             name = (string)childKey.GetValue("Version", string.Empty);
                             // The service pack is carried over from the parent when a child has no
                             // version, so a child may show the parent's SP.

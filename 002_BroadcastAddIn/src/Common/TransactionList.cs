@@ -35,8 +35,9 @@ namespace Broadcast.AddIn.Common {
 
 		public void Rollback() {
 			_current.Clear();
-			// Rollback puts the cloned items back, not the original instances.
-			_current.AddRange(_backup);
+			// Rollback puts fresh clones back, so later edits to them leave the backup unchanged.
+			foreach (T item in _backup)
+				_current.Add(item.Clone());
 
 			if (_properties != null)
 				_properties.CancelEdit();
@@ -50,7 +51,7 @@ namespace Broadcast.AddIn.Common {
 		}
 
 		public void Dispose() {
-			if (!Completed)
+			if (!Completed && _current != null)
 				Rollback();
 
 			_backup      = null;
