@@ -63,22 +63,25 @@ namespace Broadcast.AddIn.Monitoring
 
             Protocol protocol;
             // An unknown port shows a general error, while a busy or disconnected port shows a
-            // connection error.
+            // connection error; either way the caller hears that nothing was subscribed.
             if (!ProtocolProvider.Instance.TryGetValue(Port, out protocol))
             {
                 base.UpdateValue(BroadcastError.Error);
+                if (connectionCallback != null) connectionCallback(false);
                 return;
             }
 
             if (protocol.IsBusy)
             {
                 base.UpdateValue(BroadcastError.Connection);
+                if (connectionCallback != null) connectionCallback(false);
                 return;
             }
 
             if (protocol.ConnectionStatus == SpcConnectionStatus.Disconnected)
             {
                 base.UpdateValue(BroadcastError.Connection);
+                if (connectionCallback != null) connectionCallback(false);
                 return;
             }
 
@@ -118,6 +121,8 @@ namespace Broadcast.AddIn.Monitoring
                 }
 
                 Log.Warning("port.key = {0}, status = {1}", Key, accepted);
+                // A rejected subscription is not live, so a later Connect subscribes again.
+                Initialized = false;
                 base.UpdateValue(BroadcastError.Connection);
             }
             catch (Exception ex)

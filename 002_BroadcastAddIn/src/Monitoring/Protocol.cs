@@ -141,6 +141,7 @@ namespace Broadcast.AddIn.Monitoring
             _timer.Elapsed -= Reconnect;
             _timer.AutoReset = false;
             _timer.Stop();
+            _timer.Dispose();
         }
 
         private void TryStartSpc()

@@ -29,10 +29,10 @@ namespace Broadcast.AddIn.Monitoring
         {
             get
             {
-                // The null check and assignment are not locked, so two threads reading Instance at
-                // once can each construct a provider.
+                // Two threads reading Instance at once may each construct a provider, but only the
+                // first one stored is kept and returned to both.
                 if (_instance == null)
-                    _instance = new ProtocolProvider();
+                    System.Threading.Interlocked.CompareExchange(ref _instance, new ProtocolProvider(), null);
 
                 return _instance;
             }
@@ -73,13 +73,16 @@ namespace Broadcast.AddIn.Monitoring
                 protocol = new Protocol(port);
                 protocol.Start();
 
-                // If another caller registered the same port first, TryAdd fails and the
-                // subscriber is still added to this started protocol, which is not in the
-                // registry.
+                // If another caller registered the same port first, TryAdd fails; this started
+                // protocol is then released and the subscriber joins the registered one.
                 isExist = TryAdd(port, protocol);
 
                 if (!isExist)
+                {
                     Log.Warning("Unable to register the protocol for {0}", subscriber.Key);
+                    protocol.Dispose();
+                    protocol = this[port];
+                }
             }
 
             // Subscribers are keyed by Key, so a second subscriber with an existing Key is not
