@@ -1280,18 +1280,22 @@ namespace Broadcast.AddIn
                 if (Ribbon != null)
                 {
                     // Disposed is checked after the null check on Ribbon, so no invalidation
-                    // happens once teardown has begun. Exceptions are logged because this handler
-                    // can fire from the client's thread.
+                    // happens once teardown has begun. This handler can fire from the client's
+                    // thread, so the ribbon refresh is queued as a macro to run on Excel's thread.
                     if (Disposed)
                     {
                         return;
                     }
                     
-                    Ribbon.InvalidateControl(BroadcastParameters.WizardSnapshotTag);
-                    Ribbon.InvalidateControl(BroadcastParameters.HourManagerTag);
+                    ExcelAction action = new ExcelAction(delegate()
+                    {
+                        Ribbon.InvalidateControl(BroadcastParameters.WizardSnapshotTag);
+                        Ribbon.InvalidateControl(BroadcastParameters.HourManagerTag);
 
-                    Ribbon.InvalidateControl(BroadcastParameters.OnConnectionTag);
-                    Ribbon.InvalidateControl(BroadcastParameters.RibbonBcLinkTag);
+                        Ribbon.InvalidateControl(BroadcastParameters.OnConnectionTag);
+                        Ribbon.InvalidateControl(BroadcastParameters.RibbonBcLinkTag);
+                    });
+                    ExcelAsyncUtil.QueueAsMacro(action);
                 }
             }
             catch (Exception e)

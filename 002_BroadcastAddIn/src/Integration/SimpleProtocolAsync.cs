@@ -259,7 +259,7 @@ namespace Broadcast.AddIn.Integration
         {
             QuoteFieldInfo qFieldInfo = default(QuoteFieldInfo);
 
-            if (IsBusy || String.IsNullOrEmpty(field))
+            if (IsBusy || ConnectionStatus == SpcConnectionStatus.Disconnected || String.IsNullOrEmpty(field))
                 return qFieldInfo;
 
             _quoteManager.QuoteFields.TryGetValue(field, out qFieldInfo);
@@ -270,7 +270,7 @@ namespace Broadcast.AddIn.Integration
         public bool TryGetAETPFieldInfo(string aetpId, out List<QuoteFieldInfo> list)
         {
             list = null;
-            return !IsBusy && !String.IsNullOrEmpty(aetpId) && _quoteManager.AETPFields.TryGetValue(aetpId, out list);
+            return !IsBusy && !(ConnectionStatus == SpcConnectionStatus.Disconnected) && !String.IsNullOrEmpty(aetpId) && _quoteManager.AETPFields.TryGetValue(aetpId, out list);
         }
 
         /// <summary>
@@ -288,7 +288,7 @@ namespace Broadcast.AddIn.Integration
         /// </summary>
         public bool IsValidField(string field)
         {
-            if (!IsBusy && !String.IsNullOrEmpty(field))
+            if (!IsBusy && !(ConnectionStatus == SpcConnectionStatus.Disconnected) && !String.IsNullOrEmpty(field))
             {
                 field = field.ToUpper();
 
@@ -322,7 +322,7 @@ namespace Broadcast.AddIn.Integration
         /// </summary>
         public object FormatHistoricalData(string field, ContentProxyLine cpLine)
         {
-            if (IsBusy)
+            if (IsBusy || ConnectionStatus == SpcConnectionStatus.Disconnected)
                 return String.Empty;
 
             if (String.IsNullOrEmpty(field))
@@ -386,12 +386,13 @@ namespace Broadcast.AddIn.Integration
         }
 
         /// <summary>
-        /// Returns data unchanged while busy, for unknown fields, and for values XLApp rejects. The
-        /// casts assume every raw value is a string; any other type throws InvalidCastException.
+        /// Returns data unchanged while busy or disconnected, for unknown fields, and for values
+        /// XLApp rejects. The casts assume every raw value is a string; any other type throws
+        /// InvalidCastException.
         /// </summary>
         public object FormatRealTimeData(string field, object data)
         {
-            if (IsBusy)
+            if (IsBusy || ConnectionStatus == SpcConnectionStatus.Disconnected)
                 return data;
 
             if (data == null)
@@ -656,10 +657,11 @@ namespace Broadcast.AddIn.Integration
         /// </summary>
         private void OnConnectionChanged(SpcConnectionStatus connectionStatus)
         {
-            if (_connectionChanged == null)
+            var handler = _connectionChanged;
+            if (handler == null)
                 return;
 
-            _connectionChanged(connectionStatus);
+            handler(connectionStatus);
         }
 
         /// <summary>
@@ -969,10 +971,10 @@ namespace Broadcast.AddIn.Integration
 
         /// <summary>
         /// Fills the set of statuses that count as busy: every step between client creation and
-        /// Connected, plus Disconnecting and Disposing. While IsBusy is true the field and format
-        /// methods return empty or raw values and never read _quoteManager, so a status added to
-        /// the connection sequence belongs here if the quote manager may be null or partly loaded
-        /// in it.
+        /// Connected, plus Disconnecting and Disposing. While IsBusy is true, or the status is
+        /// Disconnected, the field and format methods return empty or raw values and never read
+        /// _quoteManager, so a status added to the connection sequence belongs here if the quote
+        /// manager may be null or partly loaded in it.
         /// </summary>
         static SimpleProtocolAsync()
         {
