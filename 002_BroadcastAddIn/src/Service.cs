@@ -424,7 +424,7 @@ namespace Broadcast.AddIn
             {
                 // A missing argument defaults to 300 ms. That value also becomes the observable
                 // key, so every default call shares one subscriber.
-                if (milliseconds == null) milliseconds = 300;
+                if (milliseconds == null || milliseconds is ExcelMissing) milliseconds = 300;
 
                 return ExcelAsyncUtil.Observe(ContributionRtd.ProgId, milliseconds, delegate()
                 {
@@ -513,6 +513,9 @@ namespace Broadcast.AddIn
 
                 BroadcastRtdManager.Dispose();
                 StopProtocolProvider();
+
+                // Waits for a tick already inside the lock to finish; a later tick sees Disposed.
+                lock (SpcAsync) { }
 
                 if (SpcTimer != null)
                 {
@@ -738,9 +741,9 @@ namespace Broadcast.AddIn
         {
             try
             {
-                // ProtocolProvider is disposed only when BcServer is enabled, which is the
-                // opposite of the condition for registering BCSERVER.
-                if (ClientConfiguration.BcServer.Enabled)
+                // ProtocolProvider is disposed whenever it holds protocols, whether they came
+                // from BCSERVER (registered when BcServer is disabled) or from RTD topics.
+                if (!ProtocolProvider.Instance.IsEmpty)
                 {
                     ProtocolProvider.Instance.Dispose();             
                 }
