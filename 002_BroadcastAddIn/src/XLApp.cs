@@ -940,12 +940,11 @@ namespace Broadcast.AddIn
                     if (findRange == null) { return; }
 
                     Excel.Range findFirstRange = null;
-                    // x and y cap the loop at Rows.Count + 1 passes, even if the wrap-around
-                    // address check never matches. With a 50-row used range, at most 51 matches
-                    // are visited, so a range with more matching cells than rows is only partly
+                    // x and y cap the loop at Cells.Count + 1 passes, even if the wrap-around
+                    // address check never matches, so every matching cell of the range can be
                     // visited.
                     Int32 x = -1;
-                    Int32 y = usedRange.Rows.Count;
+                    Int32 y = usedRange.Cells.Count;
             
                     while (x < y)
                     {

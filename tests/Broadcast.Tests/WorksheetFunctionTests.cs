@@ -44,6 +44,25 @@ namespace Broadcast.Tests
         }
 
         [Fact]
+        public void RefreshRewritesEveryOldServerFormulaOfARow()
+        {
+            AddIn.Service.ToString();
+            var book = AddInHost.ActiveBook;
+            AddInHost.NewBook();
+            try
+            {
+                // More matching cells than the used range has rows.
+                AddIn.Enter("A1:D1", "=RTD(\"<Marc4extwServer>\";;\"BC\";\"X02112E6FX\";\"PETR4.ULT\")");
+                AddInHost.InvokeRibbon(AddIn.Service, "Refresh", "onAction");
+                Assert.True(AddIn.WaitFor(() => AddInHost.GetFormula("D1").Contains("BCPRTDSERVER")));
+            }
+            finally
+            {
+                AddInHost.ActiveBook = book;
+            }
+        }
+
+        [Fact]
         public void TheRtdThrottleDropsWhileExcelIsNotInFrontAndComesBackWithIt()
         {
             AddIn.Service.ToString();
