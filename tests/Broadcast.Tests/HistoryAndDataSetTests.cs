@@ -29,6 +29,17 @@ namespace Broadcast.Tests
         }
 
         [Fact]
+        public void ASingleCellBchRecalculatedCountsItsRowOnce()
+        {
+            AddIn.Enter("H20", "=BCH(\"PETR4\";\"DAT\";45661;45661)");
+            AddIn.WaitForText("H20", "45661");
+            int count = Service.RequestCount;
+            AddIn.Enter("H20", "=BCH(\"PETR4\";\"DAT\";45662;45662)");
+            Assert.Equal("45662", AddIn.WaitForText("H20", "45662"));
+            Assert.Equal(count, Service.RequestCount);
+        }
+
+        [Fact]
         public void BcsAsksTheServerThroughTheCommandOfItsSearchKey()
         {
             // EVENTOS is the server's EVT command with the symbol as parameter; the server refuses ITUB4.

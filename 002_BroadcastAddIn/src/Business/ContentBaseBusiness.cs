@@ -398,18 +398,18 @@ namespace Broadcast.AddIn.Business
             {
                 fill = new ExcelAction(() =>
                 {
-                    // A previous single cell left no range to clear, so ClearContent is skipped
-                    // for it.
-                    if (!isLastSingleCell)
-                        ClearContent(caller, rowCount, columnCount);
+                    // A previous single cell has nothing beside it to clear; ClearContent only
+                    // drops its stored size.
+                    ClearContent(caller, rowCount, columnCount);
 
-                    if (isValid && !isCurrentSingleCell)
+                    if (isValid)
                     {
-                        // The written size is stored under the caller key so the next call can
-                        // clear exactly this range and count its rows.
+                        // The written size is stored under the caller key, a single cell's too, so
+                        // the next call can clear exactly this range and count its rows.
                         Service.Cache.AddOrUpdate(caller.ExcelKey(), new CacheReference(content.GetLength(0), content.GetLength(1)));
 
-                        XLRange.Fill(caller, content, true);
+                        if (!isCurrentSingleCell)
+                            XLRange.Fill(caller, content, true);
                     }
                 });
 
