@@ -75,9 +75,8 @@ namespace Broadcast.AddIn {
       var results = new Dictionary<string, string>();
 
       if (!string.IsNullOrEmpty(queryString)) {
-        // Each pair needs a CR LF after the key and again after the value, then an end, "&amp;" or
-        // "&".
-        var regex = new Regex("([^?@=]*)?\r\n(.*?)\r\n($|&amp;|&)");
+        // Each pair is a key, an equals sign and a value, then an end, "&amp;" or "&".
+        var regex = new Regex("([^?@=]*)?=(.*?)($|&amp;|&)");
         Match match = regex.Match(queryString);
 
         while (match.Success) {

@@ -29,7 +29,7 @@ namespace Broadcast.AddIn
         }
 
         /// <summary>
-        /// Builds an R1C1 address of the top-left cell only, for example "'Plan1'!R0C0" for the
+        /// Builds an R1C1 address of the top-left cell only, for example "'Plan1'!R1C1" for the
         /// sheet's first cell, since RowFirst and ColumnFirst are zero-based; returns empty for a
         /// null range or unknown sheet.
         /// </summary>
@@ -45,7 +45,7 @@ namespace Broadcast.AddIn
                 return string.Empty;
 
             string sheetNameFormat = "'{0}'!R{1}C{2}";
-            return string.Format(sheetNameFormat, sheetName.ToString(), range.RowFirst, range.ColumnFirst);
+            return string.Format(sheetNameFormat, sheetName.ToString(), range.RowFirst + 1, range.ColumnFirst + 1);
         }
 
         /// <summary>
@@ -129,8 +129,8 @@ namespace Broadcast.AddIn
                 else
                     first.SetValue(values);
 
-                // Selects the top row of the written block; this reference carries no SheetId.
-                var selectedRange = new ExcelReference(first.RowFirst, first.RowFirst, first.ColumnFirst, first.ColumnLast);
+                // Selects the top row of the written block, on the sheet it was written to.
+                var selectedRange = new ExcelReference(first.RowFirst, first.RowFirst, first.ColumnFirst, first.ColumnLast, first.SheetId);
 
                 // Selection runs later as a queued macro, after the current call returns.
                 ExcelAsyncUtil.QueueAsMacro(() => SetSelected(selectedRange));

@@ -67,7 +67,7 @@ namespace Broadcast.AddIn.Integration {
                 // Messages containing LangPTBR.cont are logged as a warning with the text. Any
                 // other or empty message is logged as an error.
                 if (String.IsNullOrWhiteSpace(e.Message) || e.Message.IndexOf(LangPTBR.cont, StringComparison.OrdinalIgnoreCase) <= -1) Log.Error(e, false);
-                else Log.Warning("BroadcastRTD could not create SPC named '{0}'. Full error description:" + e.Message);
+                else Log.Warning("BroadcastRTD could not create SPC named '{0}'. Full error description:{1}", clientId, e.Message);
             }
 
             return ret;
