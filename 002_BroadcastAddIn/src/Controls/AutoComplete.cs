@@ -227,7 +227,7 @@ namespace Broadcast.AddIn.Controls {
  private void AbortDropDown() {
  if (doingDropDown) {
  timer.Stop();
- doingDropDown = true;
+ doingDropDown = false;
  } else {
  CloseDropDown();
  }
