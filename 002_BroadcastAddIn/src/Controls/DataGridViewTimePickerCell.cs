@@ -10,7 +10,7 @@ namespace Broadcast.AddIn.Controls
 		/// This field is static, so changing it affects every cell. It matches the picker's
 		/// CustomFormat, so the text can be parsed back.
 		/// </summary>
-		public static string TimeFormat = "yyyy-MM-dd hh:mm:ss.fff";
+		public static string TimeFormat = "yyyy-MM-dd HH:mm:ss.fff";
 
 		public override object DefaultNewRowValue
 		{

@@ -60,7 +60,7 @@ namespace Broadcast.AddIn.Controls
 		{
 			this.TabStop = false;
 			this.Format = DateTimePickerFormat.Custom;
-			base.CustomFormat = "yyyy-MM-dd hh:mm:ss.fff";
+			base.CustomFormat = "yyyy-MM-dd HH:mm:ss.fff";
 			base.ShowUpDown = true;
 		}
 
