@@ -278,10 +278,10 @@ namespace Broadcast.AddIn.Controls
             this._numericUpDown.Size = new System.Drawing.Size(70, 20);
             this._numericUpDown.TabIndex = 3;
             this._numericUpDown.Value = new decimal(new int[] {
-            19999,
             0,
             0,
-            -2147483648});
+            0,
+            0});
             // 
             // _checkBoxToday
             // 
