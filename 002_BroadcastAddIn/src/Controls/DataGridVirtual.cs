@@ -151,6 +151,7 @@ namespace Broadcast.AddIn.Controls
 			switch (e.ListChangedType)
 			{
 			case ListChangedType.Reset:
+				RowCount = _dataSourceVirtual.Count;
 				Invalidate();
 				break;
 			case ListChangedType.ItemAdded:
