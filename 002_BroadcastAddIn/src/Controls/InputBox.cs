@@ -96,7 +96,7 @@ namespace Broadcast.AddIn.Controls
       // Set after Input, so masking applies to the prefilled text as well.
       UsePasswordChar = usePasswordChar;
       BCTabInfo.Ⴐ<Form>(this, true, 499, 461);
-      base.ShowDialog();
+      base.ShowDialog(owner);
       // The typed text is returned whatever the dialog result, so callers cannot tell OK apart
       // from any other way the dialog was closed.
       return Input;
@@ -118,7 +118,7 @@ namespace Broadcast.AddIn.Controls
       if (control != null && control.InvokeRequired)
       {
         ShowDialogDelegate showDialog = new ShowDialogDelegate(ShowDialog);
-        return showDialog.Invoke(title, message, usePasswordChar);
+        return (string) control.Invoke(showDialog, title, message, usePasswordChar);
       }
       return ShowDialog(title, message, usePasswordChar);
     }

@@ -23,7 +23,7 @@ namespace Broadcast.AddIn.Controls
                 else
                 {
                     MsgBox.ShowDelegate showDelegate = new MsgBox.ShowDelegate(MsgBox.Show);
-                    dialogResult = showDelegate(text, caption, buttons, icon);
+                    dialogResult = (DialogResult) control.Invoke(showDelegate, text, caption, buttons, icon);
                 }
             }
             return dialogResult;
