@@ -88,12 +88,13 @@ namespace Broadcast.AddIn.Controls
                 ProcessStartInfo startInfo = default(ProcessStartInfo);
                 startInfo = new ProcessStartInfo();
                 // The path is made absolute because explorer.exe resolves a relative argument
-                // against its own working folder, not against this process's current folder.
-                startInfo.Arguments = Path.GetFullPath(BackupFile.Text);
+                // against its own working folder, not against this process's current folder. It is
+                // quoted so that spaces or commas in it do not split it into several arguments.
+                startInfo.Arguments = "\"" + Path.GetFullPath(BackupFile.Text) + "\"";
                 // The file is handed to explorer.exe rather than started directly, so the shell
                 // opens it with whatever program is registered for its extension.
                 startInfo.FileName = "explorer.exe";
-                Process.Start(startInfo);
+                Process.Start(startInfo)?.Dispose();
             }
         }
 
