@@ -86,8 +86,9 @@ namespace Broadcast.AddIn.Controls
                 switch (DisplayStyle)
                 {
                     case ProgressBarDisplayText.Percentage:
-                        // Shows the raw Value with a percent sign, so a Value of 45 shows "45%".
-                        TextRenderer.DrawText(_graphics, string.Format("{0}%", Value), Font,
+                        // Shows Value's share of the range from Minimum to Maximum, so a Value of 45
+                        // shows "45%" on a 0-100 bar and "90%" on a 0-50 bar.
+                        TextRenderer.DrawText(_graphics, string.Format("{0}%", (Value - Minimum) * 100 / Math.Max(1, Maximum - Minimum)), Font,
                             new Rectangle(0, 0, Width, Height), Color.Black);
                         break;
                     case ProgressBarDisplayText.Text:
