@@ -188,6 +188,7 @@ namespace Broadcast.AddIn.Controls {
  valueBounds.Y = midY;
  valueBounds.X += keyBounds.Width;
  e.Graphics.DrawString(description, e.Font, foreBrush, valueBounds);
+ foreBrush.Dispose();
 
  if (selected) {
  e.DrawFocusRectangle();

@@ -123,8 +123,8 @@ namespace Broadcast.AddIn.Controls
 
             //--------------------------------- measure the description text
             int firstColumnWidth = CustomListBox.firstColumnWidth;
-            // This Graphics is never disposed here, so one is created for every measured row.
-            var g = this.CreateGraphics();
+            // The Graphics of the event is used, so no Graphics is created for each measured row.
+            var g = e.Graphics;
             var font = this.Font;
             var size = g.MeasureString((string)description, font);
             int width = (int)size.Width;

@@ -37,6 +37,8 @@ namespace Broadcast.AddIn.Controls
                 return;
             }
             graphics.DrawImage(icon as Image, position);
+            // The resource gives a new bitmap on each read, so it is released after drawing.
+            icon.Dispose();
 
         }
 

@@ -191,7 +191,7 @@ namespace Broadcast.AddIn.Controls
             string description = credentrial.Description;
 
             int width = firstColumnWidth;
-            SizeF s = (combo as ComboBox).CreateGraphics().MeasureString(description, (combo as ComboBox).Font);
+            SizeF s = e.Graphics.MeasureString(description, (combo as ComboBox).Font);
             int x = (int)s.Width;
             e.ItemWidth = width + x + SystemInformation.VerticalScrollBarWidth;
             if (e.ItemWidth > (combo as ComboBox).DropDownWidth)

@@ -183,7 +183,7 @@ namespace Broadcast.AddIn.Controls
             var firstColumnText = item.Key;
             var secondColumnText = item.Description;
             var firstColumnWidth = MultiFieldListSelector.firstColumnWidth;
-            var b = listBox.CreateGraphics().MeasureString(secondColumnText, listBox.Font);
+            var b = e.Graphics.MeasureString(secondColumnText, listBox.Font);
 
             e.ItemWidth = firstColumnWidth + (int)b.Width + SystemInformation.VerticalScrollBarWidth;
             // The extent only grows, so the scroll range fits the widest entry measured so far and

@@ -103,6 +103,7 @@ namespace Broadcast.AddIn.Controls
                                 new Rectangle(0, 0, Width, Height),
                                 Color.DarkGray, Color.Transparent,
                                 TextFormatFlags.VerticalCenter | TextFormatFlags.HorizontalCenter | TextFormatFlags.EndEllipsis);
+                            f.Dispose();
                         }
                         break;
                 }

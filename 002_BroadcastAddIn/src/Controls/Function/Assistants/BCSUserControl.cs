@@ -364,7 +364,7 @@ namespace Broadcast.AddIn.Controls.Function.Assistants
 
             width = firstColumnWidth;
 
-            measureString = comboCont.CreateGraphics().MeasureString(item.Description, comboCont.Font);
+            measureString = e.Graphics.MeasureString(item.Description, comboCont.Font);
 
             num = (int)measureString.Width;
 
