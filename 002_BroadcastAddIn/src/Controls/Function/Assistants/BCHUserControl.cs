@@ -374,10 +374,16 @@ namespace Broadcast.AddIn.Controls.Function.Assistants
                 return;
             }
 
-            // Both selectors are cleared here because an earlier change may have left the error on
-            // the other selector.
-            ClearError(beginDateSelector);
-            ClearError(endDateSelector);
+            // Both selectors are cleared here, unless one holds a date in error, because an earlier
+            // change may have left the error on the other selector.
+            if (!beginDateSelector.HasError())
+            {
+                ClearError(beginDateSelector);
+            }
+            if (!endDateSelector.HasError())
+            {
+                ClearError(endDateSelector);
+            }
         }
 
         private void OnFieldsItemsChanged(object sender, EventArgs e)
