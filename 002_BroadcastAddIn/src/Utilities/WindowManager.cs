@@ -88,6 +88,9 @@ namespace Broadcast.AddIn.Utilities
         #region EventsHandlers
         private void OnFormClosing(object sender, FormClosingEventArgs e)
         {
+            // A cancelled closing leaves the form open, so it stays listed and hooked.
+            if (e.Cancel)
+                return;
             Form form = sender as Form;
             this.RemoveFromOpened(form);
             // The handler is unhooked so a later ShowOnce of the same form does not add it twice.
