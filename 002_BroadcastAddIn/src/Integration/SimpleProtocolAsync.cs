@@ -259,7 +259,7 @@ namespace Broadcast.AddIn.Integration
         {
             QuoteFieldInfo qFieldInfo = default(QuoteFieldInfo);
 
-            if (IsBusy || ConnectionStatus == SpcConnectionStatus.Disconnected || String.IsNullOrEmpty(field))
+            if (IsBusyOrDisconnected || String.IsNullOrEmpty(field))
                 return qFieldInfo;
 
             _quoteManager.QuoteFields.TryGetValue(field, out qFieldInfo);
@@ -270,7 +270,7 @@ namespace Broadcast.AddIn.Integration
         public bool TryGetAETPFieldInfo(string aetpId, out List<QuoteFieldInfo> list)
         {
             list = null;
-            return !IsBusy && !(ConnectionStatus == SpcConnectionStatus.Disconnected) && !String.IsNullOrEmpty(aetpId) && _quoteManager.AETPFields.TryGetValue(aetpId, out list);
+            return !IsBusyOrDisconnected && !String.IsNullOrEmpty(aetpId) && _quoteManager.AETPFields.TryGetValue(aetpId, out list);
         }
 
         /// <summary>
@@ -288,7 +288,7 @@ namespace Broadcast.AddIn.Integration
         /// </summary>
         public bool IsValidField(string field)
         {
-            if (!IsBusy && !(ConnectionStatus == SpcConnectionStatus.Disconnected) && !String.IsNullOrEmpty(field))
+            if (!IsBusyOrDisconnected && !String.IsNullOrEmpty(field))
             {
                 field = field.ToUpper();
 
@@ -322,7 +322,7 @@ namespace Broadcast.AddIn.Integration
         /// </summary>
         public object FormatHistoricalData(string field, ContentProxyLine cpLine)
         {
-            if (IsBusy || ConnectionStatus == SpcConnectionStatus.Disconnected)
+            if (IsBusyOrDisconnected)
                 return String.Empty;
 
             if (String.IsNullOrEmpty(field))
@@ -392,7 +392,7 @@ namespace Broadcast.AddIn.Integration
         /// </summary>
         public object FormatRealTimeData(string field, object data)
         {
-            if (IsBusy || ConnectionStatus == SpcConnectionStatus.Disconnected)
+            if (IsBusyOrDisconnected)
                 return data;
 
             if (data == null)
@@ -866,6 +866,15 @@ namespace Broadcast.AddIn.Integration
         public bool IsBusy
         {
             get { return BusyConnectionStatus.Contains(ConnectionStatus); }
+        }
+
+        /// <summary>
+        /// The field and format methods read _quoteManager only when this is false; Disconnected is
+        /// not in the busy set, since the reconnect timer starts the client only when it isn't busy.
+        /// </summary>
+        private bool IsBusyOrDisconnected
+        {
+            get { return IsBusy || ConnectionStatus == SpcConnectionStatus.Disconnected; }
         }
 
         public bool IsConnected
